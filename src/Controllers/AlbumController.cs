@@ -1,0 +1,294 @@
+using DataMongo;
+using DataMongo.Entities;
+using MVCMongo.Models;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using WebMatrix.WebData;
+
+
+
+namespace MVCMongo.Controllers
+{
+    public class AlbumController : Controller
+    {
+        int userId = Convert.ToInt32(WebSecurity.GetUserId(WebSecurity.CurrentUserName));
+        public ActionResult Album()
+        {
+            var repo = new RepositoryBaseMongo("Album");
+            var listAlbum = repo.GetAll<Album>().Where(x => x.UserId == userId);
+            return View("Album" , "~/Views/Shared/_LayoutProfile.cshtml" , listAlbum);
+        }
+
+        public ActionResult AlbumAdd()
+        {
+            var repo = new RepositoryBaseMongo("Album");
+            Album album = new Album();
+            return View(album);
+        }
+
+        [HttpPost]
+        public ActionResult AlbumAdd(Album model, List<string> picture)
+        {
+            var repo = new RepositoryBaseMongo("Album");
+
+            int albumId = 0;
+            var albumList = repo.GetAll<Album>().ToList();
+            if (albumList.Any())
+                albumId = albumList.Max(x => x.AlbumId);
+            albumId++;
+
+            model.AlbumId = albumId;
+            model.UserId = userId;
+            repo.InsertOrUpdate(model);
+
+            // For finding whether some image is uploaded or not
+            var count1 = picture.Count(x => x != null);
+
+            if (count1 != 0)
+            {
+                foreach (var img in picture)
+                {
+                    if (img == null || !IsPlainFileName(img))
+                        continue;
+
+                    // For finding Photo Id
+                    int photoId = 0;
+                    var repo2 = new RepositoryBaseMongo("Photos");
+                    var photoList = repo2.GetAll<Photos>().ToList();
+                    if (photoList.Any())
+                        photoId = photoList.Max(x => x.PhotoId);
+                    photoId++;
+                    
+                    Photos photo = new Photos();
+                    photo.AlbumId = model.AlbumId;
+                    photo.PhotoId = photoId;
+                    photo.PhotoUrl = img;
+                    // Find the Target path for Saving picture
+                    var path = AppDomain.CurrentDomain.BaseDirectory + "Content\\UserProfile\\UserUploadedPic\\Albums\\" + model.AlbumId + "\\";
+                    
+                    if (!Directory.Exists(path))
+                        Directory.CreateDirectory(path);
+
+                    path = Path.Combine(path, img);
+                    var path1 = Server.MapPath(Url.Content("~/Content/AlbumImageTemp/" + img));
+                    System.IO.File.Move(path1,path);
+                    repo2.InsertOrUpdate(photo);
+                }
+            }
+
+            #region USER POST
+
+            var postRepo = new RepositoryBaseMongo("UserPost");
+
+            int postId = 0;
+            var postList = postRepo.GetAll<Post>().ToList();
+            var post = new Post();
+            if (postList.Any())
+                postId = postList.Max(x => x.PostId);
+            postId++;
+
+            post.PostedBy = userId;
+            post.PostedDate = DateTime.UtcNow;
+            post.PostId = postId;
+            post.NoOfPhotoUpload = count1;
+            post.Source = "added a new Photo";
+            post.AlbumId = albumId;
+            postRepo.InsertOrUpdate(post);
+            #endregion
+            return RedirectToAction("Album");
+        }
+
+        public ActionResult AlbumEdit(int id)
+        {
+            var album = new MVCMongo.ViewModel.Albums.AlbumListViewModel();
+            var repo1 = new RepositoryBaseMongo("Album");
+            var repo3 = new RepositoryBaseMongo("Photos");
+            album.Album = repo1.GetAll<Album>().FirstOrDefault(x => x.AlbumId == id);
+            album.Photos = repo3.GetAll<Photos>().Where(x => x.AlbumId == id).ToList();
+            return View(album);
+        }
+
+        [HttpPost]
+        public ActionResult AlbumEdit(Album album, List<string> picture)
+        {
+            var repo = new RepositoryBaseMongo("Album");
+            var repo1 = repo.GetAll<Album>().Where(x => x.AlbumId == album.AlbumId).ToList();
+            Album model = new Album();
+            if (repo1.Count > 0)
+                model = repo1[0];
+            album._id = model._id;
+
+            album.UserId = userId;
+            repo.InsertOrUpdate(album);
+
+            // For finding whether some image is uploaded or not
+            var count1 = picture.Count(x => x != null);
+
+            if (count1 != 0)
+            {
+                foreach (var img in picture)
+                {
+                    if (img == null || !IsPlainFileName(img))
+                        continue;
+
+                    // For finding Photo Id
+                    int photoId = 0;
+                    var repo2 = new RepositoryBaseMongo("Photos");
+                    var photoList = repo2.GetAll<Photos>().ToList();
+                    if (photoList.Any())
+                        photoId = photoList.Max(x => x.PhotoId);
+                    photoId++;
+
+                    Photos photo = new Photos();
+                    photo.AlbumId = album.AlbumId;
+                    photo.PhotoId = photoId;
+                    photo.PhotoUrl = img;
+                    // Find the Target path for Saving picture
+                    var path = AppDomain.CurrentDomain.BaseDirectory + "Content\\UserProfile\\UserUploadedPic\\Albums\\" + album.AlbumId + "\\";
+
+                    if (!Directory.Exists(path))
+                        Directory.CreateDirectory(path);
+
+                    path = Path.Combine(path, img);
+                    var path1 = Server.MapPath(Url.Content("~/Content/AlbumImageTemp/" + img));
+                    System.IO.File.Move(path1, path);
+                    repo2.InsertOrUpdate(photo);
+                }
+                #region USER POST
+
+ 
+                    var postRepo = new RepositoryBaseMongo("UserPost");
+
+                    int postId = 0;
+                    var postList = postRepo.GetAll<Post>().ToList();
+                    var post = new Post();
+                    if (postList.Any())
+                        postId = postList.Max(x => x.PostId);
+                    postId++;
+
+                    post.PostedBy = userId;
+                    post.PostedDate = DateTime.UtcNow;
+                    post.PostId = postId;
+                    post.NoOfPhotoUpload = count1;
+                    post.Source = "added a new Photo";
+                    post.AlbumId = album.AlbumId;
+                    postRepo.InsertOrUpdate(post);
+                
+                #endregion
+            }
+
+            return RedirectToAction("Album");
+        }
+
+
+        [HttpPost]
+        public ActionResult UploadImages(IEnumerable<HttpPostedFileBase> attachments)
+        {
+
+            // The Name of the Upload component is "attachments"
+            string ID = string.Empty;
+            string fullName = string.Empty;
+            string caption = string.Empty;
+            string extension = string.Empty;
+            string b = System.AppDomain.CurrentDomain.BaseDirectory + "Content\\AlbumImageTemp\\";
+
+            foreach (var file in attachments)
+            {
+                extension = Path.GetExtension(file.FileName).ToLower();
+                caption = Path.GetFileNameWithoutExtension(file.FileName);
+
+                if (extension != ".jpg" && extension != ".png" && extension != ".jpeg")
+                {
+                    continue;
+                }
+
+                ID = Guid.NewGuid().ToString();
+                var fileName = ID + extension;
+                var path = AppDomain.CurrentDomain.BaseDirectory + "Content\\AlbumImageTemp\\";
+
+                if (!Directory.Exists(path))
+                    Directory.CreateDirectory(path);
+                path = Path.Combine(path, fileName);
+                file.SaveAs(path);
+
+                fullName = ID + extension;
+            }
+
+            string path1 = "/Content/AlbumImageTemp/" + ID + extension;
+            var pName = RenderPartialViewToString("_partialImageTemp", path1);
+
+            return Json(new
+            {
+                FileName = ID,
+                FileHtml = pName,
+                Caption = fullName,
+                NumMaj = extension,
+                NumMin = caption,
+                Path = path1
+            });
+        }
+
+        public ActionResult DeleteImageTemp(string image)
+        {
+            try
+            {
+                if (!IsPlainFileName(image))
+                    return Json("false", JsonRequestBehavior.AllowGet);
+                var path = Server.MapPath(Url.Content("~/Content/AlbumImageTemp/" + image));
+                System.IO.File.Delete(path);
+                return Json("true", JsonRequestBehavior.AllowGet);
+            }
+            catch (Exception e)
+            {
+                return Json("false", JsonRequestBehavior.AllowGet);
+            }
+
+        }
+
+        private static bool IsPlainFileName(string name)
+        {
+            return !string.IsNullOrEmpty(name)
+                && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0
+                && name != "."
+                && name != "..";
+        }
+
+        public string RenderPartialViewToString(string viewName, object model)
+        {
+            if (string.IsNullOrEmpty(viewName))
+                viewName = ControllerContext.RouteData.GetRequiredString("action");
+
+            ViewData.Model = model;
+
+            using (StringWriter sw = new StringWriter())
+            {
+                ViewEngineResult viewResult = ViewEngines.Engines.FindPartialView(ControllerContext, viewName);
+                ViewContext viewContext = new ViewContext(ControllerContext, viewResult.View, ViewData, TempData, sw);
+                viewResult.View.Render(viewContext, sw);
+                return sw.GetStringBuilder().ToString();
+            }
+        }
+
+        public ActionResult PhotoDelete(int photoId,string con)
+        {
+            var repo = new RepositoryBaseMongo("Photos");
+
+            var photo = repo.GetAll<Photos>().ToList().FirstOrDefault(x => x.PhotoId == photoId);
+            repo.Delete<Photos>(photo._id);
+            return RedirectToAction(con, new { Id = photo.AlbumId });
+        }
+        public ActionResult AlbumDetails(int Id)
+        {
+            var repo = new RepositoryBaseMongo("Photos");
+            var repo1 = new RepositoryBaseMongo("Album");
+            var album = repo.GetAll<Photos>().Where(x => x.AlbumId == Id);
+            ViewBag.AlbumName = repo1.GetAll<Album>().Where(x => x.AlbumId == Id).Select(x => x.Name).FirstOrDefault();
+            return View(album);
+        }
+
+    }
+}

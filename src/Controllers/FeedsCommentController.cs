@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http;
+using DataMongo;
+using DataMongo.Entities;
+
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Data.SqlClient;
+using System.Data;
+using System.Net.Mail;
+using WebMatrix.WebData;
+using System.Configuration;
+using MVCMongo.Services;
+
+using Google.GData.Client;
+using Google.GData.Extensions;
+using Google.Contacts;
+using Google.GData.Contacts;
+
+
+
+namespace MVCMongo.Controllers
+{
+    public class FeedsCommentController : ApiController
+    {      
+        private string fbBaseUrl = "http://www.facebook.com/sharer.php?u=";
+        private string twitterUrl = "http://twitter.com/home?status=";
+
+        // get feeds
+        public object GetPosts(int feedtype, int CategoryId)
+        {            
+            var connFeedPost = new RepositoryBaseMongo("UserPost");
+            var connFeedComment = new RepositoryBaseMongo("FeedComment");
+
+            var userId = WebSecurity.GetUserId(WebSecurity.CurrentUserName);
+            var conn = new RepositoryBaseMongo("FeedPost");
+            var userconnection = new RepositoryBaseMongo("Users");
+            var shareconnection = System.Configuration.ConfigurationManager.AppSettings["ShareLinkUrl"].ToString() + "/Feed/";
+
+            List<FeedPost> _Posts = new List<FeedPost>();
+
+            if (feedtype == 1 || feedtype == 2)
+            {
+                _Posts = conn.GetAll<FeedPost>().Where(x => x.PostType != "submit" && x.PostType != "submitUrl").OrderByDescending(x => x.FeedPostId).ToList();
+            }
+            if (feedtype == 3)
+            {
+                _Posts = conn.GetAll<FeedPost>().OrderByDescending(x => x.NumberofViews).ToList();
+            }
+            if (feedtype == 4) // for Hot News
+            {
+                _Posts = conn.GetAll<FeedPost>().Where(x => x.IsUpcoming).ToList();
+            }
+            if(feedtype==5) // by category
+            {
+                _Posts = conn.GetAll<FeedPost>().Where(x => x.CategoryId==CategoryId).ToList();
+            }
+            if (feedtype == 6)
+            {
+                _Posts = conn.GetAll<FeedPost>().Where(x => x.PostType == "submit").ToList();
+            }
+            if (feedtype == 7)
+            {
+                _Posts = conn.GetAll<FeedPost>().Where(x => x.PostType == "submitUrl").ToList();
+            }
+
+
+            var _posts = _Posts.OrderByDescending(feed => feed.FeedPostId).AsEnumerable().Select(feed =>
+                {
+                    
+                    var FeedImage = System.Configuration.ConfigurationManager.AppSettings["ImageLinkUrl"] + feed.ImageURL1;
+                    var Title = feed.Title;
+                    var FeedSource = MVCMongo.Services.UtilityService.GetSourceNameById(feed.SourceId);
+                    var ShortDesc = feed.ShortDescription;
+                    var FeedPostId = feed.FeedPostId;
+                    var LikeCount = UtilityService.GetFeedLikeCount(feed.FeedPostId);
+                    var Like = MVCMongo.Services.UtilityService.GetLikeOrUnlike(feed.FeedPostId);
+                    var PublishDate = feed.PublishDate;
+                    // geting url contact
+                    var webLink = "/Feed/" + feed.FeedPostId + "/" + MVCMongo.Services.UtilityService.RemoveSpecialCharacters(feed.Title);
+                    var shareFBlink = "javascript:popup_share('" + fbBaseUrl + shareconnection + feed.FeedPostId + "/" + ShareLinkTitle(feed.Title) + "&t=Share',800,320)";
+                    var shareT1 = "javascript:popup_share('" + twitterUrl + shareconnection + feed.FeedPostId + "/" + ShareLinkTitle(feed.Title) + "',800,320)";
+
+                    
+                    var feedcomments = connFeedComment.GetAll<FeedComment>();
+                    var userimagecomment = userconnection.GetAll<Users>().ToList();
+
+                    var comments = feedcomments.Join(userimagecomment,
+                                       comment => comment.UserId,
+                                       userimagecomment => userimagecomment.UserId,
+                                       (comment, userimagecomment) => new { comment, userimagecomment })
+                            .Where(comment => comment.comment.FeedId == feed.FeedPostId)
+                            .OrderByDescending(x => x.comment.CommentedOn)
+                            .Select(x => new {
+                                CommentedBy = x.comment.Name,
+                                CommentedByAvatar = "/Content/UserProfile/User/" + x.userimagecomment.ImageUrl,
+                                CommentedOn = x.comment.CommentedOn,
+                                CommentId = x.comment.CommentId,
+                                Description = x.comment.Description,
+                                FeedId = x.comment.FeedId
+                            })
+                            .Take(2)
+                            .OrderBy(x => x.CommentId);
+
+                    var CommentCount = "Comment ( " + UtilityService.GetCommentCount(feed.FeedPostId) + " )";
+                    var feeds = new { FeedImage, Title, FeedSource, ShortDesc, FeedPostId, LikeCount, Like, PublishDate, webLink, shareFBlink, shareT1, comments, CommentCount }; 
+                    return feeds;
+
+                }
+            );  
+         
+
+            return _posts.Take(30);
+        }
+
+        private static string ShareLinkTitle(string title)
+        {
+            return HttpUtility.JavaScriptStringEncode(title.Replace("'", "`")).Replace("%", "%25");
+        }
+
+        
+
+        public HttpResponseMessage PostPostComment(FeedComment feedComment)
+        {
+            var user = new RepositoryBaseMongo("Users");
+            var userCurrent = user.GetAll<Users>().Where(u => u.UserId == WebSecurity.CurrentUserId).ToList();
+            Users _user = new Users();
+            if (userCurrent.Count > 0)
+                _user = userCurrent[0];
+
+
+            feedComment.CommentedOn = DateTime.UtcNow;
+            var conn = new RepositoryBaseMongo("FeedComment");
+            var allcomment = conn.GetAll<FeedComment>().ToList();
+            int i = 0;
+            if (allcomment.Any())
+                i = allcomment.Max(x => x.CommentId);
+            i++;
+            feedComment.CommentId = i;
+            feedComment.Name = UtilityService.GetCurrentUserFullName(WebSecurity.CurrentUserId);
+            feedComment.UserId = WebSecurity.CurrentUserId;
+            conn.InsertOrUpdate<FeedComment>(feedComment);
+
+         var FeedComment= new{
+                CommentedBy = feedComment.Name,
+                CommentedByAvatar = "/Content/UserProfile/User/" + _user.ImageUrl,
+                CommentedOn = feedComment.CommentedOn,
+                CommentId = feedComment.CommentId,
+                Description = feedComment.Description,
+                FeedId = feedComment.FeedId,
+            };
+
+            var response = Request.CreateResponse(HttpStatusCode.Created, FeedComment);
+            response.Headers.Location = new Uri(Url.Link("DefaultApi", new { id = feedComment.CommentId }));
+            return response;
+        }
+    }
+}

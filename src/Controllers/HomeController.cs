@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using DataMongo.Entities;
+using DataMongo;
+using HtmlAgilityPack;
+using WebMatrix.WebData;
+
+namespace MVCMongo.Controllers
+{
+    public class HomeController : Controller
+    {
+        private readonly int _userId = WebSecurity.CurrentUserId;
+
+        public ActionResult Index()
+        {
+            ViewBag.Message = "Modify this template to jump-start your ASP.NET MVC application.";
+
+            RepositoryBaseMongo mongoFeed = new RepositoryBaseMongo("FeedPost");
+
+            MVCMongo.ViewModel.FeedListViewModel fvm = new ViewModel.FeedListViewModel();
+            fvm.FeedList = mongoFeed.GetAll<FeedPost>().Where(f => f.ImageURL1 != null).OrderByDescending(x => x.FeedPostId).Take(20).ToList();
+            fvm.UpComingFeedList=mongoFeed.GetAll<FeedPost>().OrderByDescending(x=>x.IsUpcoming).Take(20);
+            return View(fvm);
+        }
+
+        public ActionResult Latest()
+        {
+            return View();
+        }
+        public ActionResult Hot()
+        {
+            return View();
+        }
+        public ActionResult Upcoming()
+        {
+            return View();
+        }
+        public ActionResult Stories()
+        {
+            return View();
+        }
+        public ActionResult Website()
+        {
+            return View();
+        }
+
+        public ActionResult Category(int id, string categoryname)
+        {
+            ViewBag.CategoryId = id;
+
+            return View();
+        }
+
+        public ActionResult CategoryList()
+        {
+            RepositoryBaseMongo categories = new RepositoryBaseMongo("Category");
+            var lst = categories.GetAll<Category>();
+            return PartialView(lst);
+        }
+
+        public ActionResult Feed(int id, string title)
+        {
+            RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
+            var feedl = feedpost.GetAll<FeedPost>().Where(f => f.FeedPostId == id).ToList();
+            FeedPost fp = new FeedPost();
+            if (feedl.Count > 0)
+            {
+                fp = feedl[0];
+            }
+
+            ViewBag.FeedUrl = fp.SourceLink;
+            ViewBag.FeedTitle = fp.Title;
+            return View();
+        }
+
+
+        public ActionResult FeedComment(int id, string title)
+        {
+            RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
+            var feedl = feedpost.GetAll<FeedPost>().Where(f => f.FeedPostId == id).ToList();
+            FeedPost fp = new FeedPost();
+            if (feedl.Count > 0)
+            {
+                fp = feedl[0];
+            }
+            
+            ViewBag.FeedUrl = fp.SourceLink;
+            ViewBag.FeedTitle = fp.Title;
+            fp.NumberofViews += 1;
+            feedpost.InsertOrUpdate(fp);
+            return View(fp);
+        }
+
+
+        public ActionResult GetFeedComments(int feedid)
+        {
+            RepositoryBaseMongo feedcomment = new RepositoryBaseMongo("FeedComment");
+            MVCMongo.ViewModel.FeedCommentViewModel fc = new ViewModel.FeedCommentViewModel();
+            fc.ParentComments=feedcomment.GetAll<FeedComment>().Where(f=>f.FeedId==feedid && f.ReplyCommentId==0).ToList();
+            fc.ChildcomComments=feedcomment.GetAll<FeedComment>().Where(f=>f.FeedId==feedid && f.ReplyCommentId!=0).ToList();
+            return PartialView(fc);
+        }
+
+
+        public ActionResult WriteComment(int feedId)
+        {
+            FeedComment f = new FeedComment();
+            f.FeedId = feedId;
+            return PartialView(f);
+        }
+
+        public ActionResult ReplyComment(int commentId,int feedId)
+        {
+            FeedComment f = new FeedComment();
+            f.FeedId = feedId;
+            f.ReplyCommentId = commentId;
+            return View(f);
+        }
+
+        [HttpPost]
+        public ActionResult ReplyComment([Bind(Exclude = "_id,CommentId,CommentedOn")] FeedComment feedcomment)
+        {
+            RepositoryBaseMongo feedcomments = new RepositoryBaseMongo("FeedComment");
+            feedcomment.CommentedOn = DateTime.UtcNow;
+            int commentid = 0;
+            List<FeedComment> feedcommentlst = feedcomments.GetAll<FeedComment>().ToList();
+            if (feedcommentlst.Any())
+                commentid = feedcommentlst.Max(x => x.CommentId);
+            commentid++;
+            feedcomment.CommentId = commentid;
+            feedcomments.InsertOrUpdate(feedcomment);
+
+            return RedirectToAction("FeedComment", "Home", new { id = feedcomment.FeedId });
+        }
+
+        [HttpPost]
+        public ActionResult WriteComment([Bind(Exclude = "_id,CommentId,CommentedOn")] FeedComment feedcomment)
+        {
+            RepositoryBaseMongo feedcomments = new RepositoryBaseMongo("FeedComment");
+            feedcomment.CommentedOn = DateTime.UtcNow;
+            int commentid = 0;
+            List<FeedComment> feedcommentlst = feedcomments.GetAll<FeedComment>().ToList();
+            if (feedcommentlst.Any())
+                commentid = feedcommentlst.Max(x => x.CommentId);
+            commentid++;
+            feedcomment.CommentId=commentid;
+            feedcomments.InsertOrUpdate(feedcomment);
+
+            return RedirectToAction("FeedComment", "Home", new { id=feedcomment.FeedId});
+        }
+
+
+        public ActionResult LatestFeeds()
+        {
+             RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
+            IEnumerable<FeedPost> fd = feedpost.GetAll<FeedPost>().ToList().OrderByDescending(x=>x.FeedPostId).Take(5);
+            return PartialView(fd);
+        }
+
+        public ActionResult RelatedFeed(int categoryId,int feedpostId)
+        {
+            RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
+            var lstfeed = feedpost.GetAll<FeedPost>().Where(f => f.CategoryId == categoryId && f.FeedPostId!=feedpostId).ToList();
+            return PartialView(lstfeed.Take(2));
+        }
+        
+        public ActionResult AllFeeds()
+        {
+            RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
+            List<FeedPost> fd = feedpost.GetAll<FeedPost>().ToList();
+            return View(fd);
+        }
+
+        public ActionResult Sources()
+        {
+            RepositoryBaseMongo source = new RepositoryBaseMongo("Source");
+            var lst = source.GetAll<Source>();
+            return View(lst);
+        }
+
+
+        public ActionResult SourceDetails(int id,string source)
+        {
+            RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
+            var feedl = feedpost.GetAll<FeedPost>().Where(f => f.SourceId == id).ToList();
+            RepositoryBaseMongo source1 = new RepositoryBaseMongo("Source");
+            var source2 = source1.GetAll<Source>().Where(f => f.SourceId == id).ToList();
+            Source fp = new Source();
+                if (source2.Count > 0)
+                {
+                    fp = source2[0];
+                }
+                ViewBag.SourceName = fp.ShortDescription;
+            return View(feedl);
+        }
+
+        public ActionResult Tags()
+        {
+            RepositoryBaseMongo category = new RepositoryBaseMongo("Category");
+            var lst = category.GetAll<Category>();
+            return View(lst);
+        }
+
+        public ActionResult TagDetails(int id, string source)
+        {
+            RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
+            var feedl = feedpost.GetAll<FeedPost>().Where(f => f.CategoryId== id).ToList();
+            RepositoryBaseMongo category = new RepositoryBaseMongo("Category");
+            var category1 = category.GetAll<Category>().Where(f => f.CategoryId == id).ToList();
+            Category fp = new Category();
+            if (category1.Count > 0)
+            {
+                fp = category1[0];
+            }
+            ViewBag.SourceName = fp.ShortDescription;
+            return View(feedl);
+        }
+
+        public ActionResult About()
+        {
+            ViewBag.Message = "Your app description page.";
+
+            return View();
+        }
+
+        public ActionResult Contact()
+        {
+            ViewBag.Message = "Your contact page.";
+
+            return View();
+        }
+
+
+        public JsonResult FeedLike(int feedId)
+        {
+            if (Request.IsAuthenticated)
+            {
+                RepositoryBaseMongo feedcomments = new RepositoryBaseMongo("FeedLikes");
+                List<FeedLikes> feedcommentlst = feedcomments.GetAll<FeedLikes>().ToList();
+                int commentid = 0;
+                if (feedcommentlst.Any())
+                    commentid = feedcommentlst.Max(x => x.FeedLikesId);
+                commentid++;
+                FeedLikes fl = new FeedLikes();
+                fl.FeedPostId = feedId;
+                fl.FeedLikesId = commentid;
+                fl.isLiked = true;
+                fl.UserId = WebSecurity.CurrentUserId;
+                feedcomments.InsertOrUpdate(fl);
+                string feeds = MVCMongo.Services.UtilityService.GetFeedLikeCount(fl.FeedPostId);
+                
+                return Json(new {
+                    data1 = feeds,
+                    data2 = "Unlike"
+                }, JsonRequestBehavior.AllowGet);
+            }
+            else
+                return Json(new
+                {
+                    data1 = "false",
+                },JsonRequestBehavior.AllowGet);
+        }
+
+
+        public JsonResult FeedUnlike(int feedId)
+        {
+            RepositoryBaseMongo feedlikes = new RepositoryBaseMongo("FeedLikes");
+            var feedl = feedlikes.GetAll<FeedLikes>().FirstOrDefault(x => x.FeedPostId == feedId && x.UserId == _userId);
+
+            if (feedl != null)
+                feedlikes.Delete<FeedLikes>(feedl._id);
+           
+            string feeds = MVCMongo.Services.UtilityService.GetFeedLikeCount(feedId);
+            return Json(new
+                {
+                    data1 = feeds,
+                    data2 = "Like"
+                }, JsonRequestBehavior.AllowGet);
+        }
+
+    }
+}
