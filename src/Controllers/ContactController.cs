@@ -1,6 +1,4 @@
-using DotNetOpenAuth.AspNet;
 using MVCMongo.Filters;
-using Microsoft.Web.WebPages.OAuth;
 using System.Configuration;
 using System.Web.Mvc;
 using WebMatrix.WebData;

@@ -17,10 +17,6 @@ using WebMatrix.WebData;
 using System.Configuration;
 using MVCMongo.Services;
 
-using Google.GData.Client;
-using Google.GData.Extensions;
-using Google.Contacts;
-using Google.GData.Contacts;
 
 
 

@@ -10,7 +10,7 @@ using WebMatrix.WebData;
 using System.Text.RegularExpressions;
 using System.Configuration;
 using ChatJs.Net;
-using ExtendedMongoMembership.Entities;
+using Group = DataMongo.Entities.Group;
 
 namespace MVCMongo.Services
 {
