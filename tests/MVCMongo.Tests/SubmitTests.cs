@@ -1,0 +1,114 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace MVCMongo.Tests;
+
+public class SubmitTests
+{
+    static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 };
+
+    /// <summary>Serves a page with a title, a description and an image on a free port of 127.0.0.1; returns its root URL.</summary>
+    static string Serve(string title)
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var site = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
+        free.Stop();
+        var http = new HttpListener();
+        http.Prefixes.Add(site);
+        http.Start();
+        var html = Encoding.UTF8.GetBytes($"<html><head><title>{title}</title><meta name=\"description\" content=\"About {title}\">" +
+            $"</head><body><img src=\"{site}images/photo.jpg\" alt=\"\"></body></html>");
+        Task.Run(() =>
+        {
+            while (true)
+            {
+                var c = http.GetContext();
+                var body = c.Request.Url.AbsolutePath.EndsWith(".jpg") ? Jpeg : html;
+                c.Response.OutputStream.Write(body);
+                c.Response.Close();
+            }
+        });
+        return site;
+    }
+
+    /// <summary>Posts a page's form as a browser would: its hidden fields, the given fields, and the tags.</summary>
+    static string Submit(Browser browser, string page, params (string, string)[] fields)
+    {
+        var action = Regex.Match(page, "<form action=\"([^\"]+)\" method=\"post\"").Groups[1].Value;
+        var hidden = Regex.Matches(page, "name=\"(\\w+)\" type=\"hidden\" value=\"([^\"]*)\"")
+            .Select(m => (m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
+        return browser.PostPage(action, hidden.Concat(fields).Concat(new[] { ("Tag", "local"), ("Tag", "science") }).ToArray());
+    }
+
+    /// <summary>A fresh logged-in user, a unique page title and the root URL of the page serving it.</summary>
+    static (Browser, string, string) Begin(string kind)
+    {
+        var browser = new Browser();
+        browser.Register();
+        var title = kind + " " + Guid.NewGuid().ToString("N")[..8];
+        return (browser, title, Serve(title));
+    }
+
+    static string Feeds(Browser browser, int feedtype, int category = 0) =>
+        browser.Get($"/api/FeedsComment?feedtype={feedtype}&CategoryId={category}");
+
+    [Fact]
+    public void AStoryFromAPageIsSavedWithItsImageCategoryAndTags()
+    {
+        var (browser, title, site) = Begin("Story");
+        Assert.Contains("action=\"/Submit/GetUrlDetail\"", browser.Get("/Submit"));
+
+        var page = browser.Get("/Submit/GetUrlDetail?url=" + Uri.EscapeDataString(site + "news"));
+        Assert.Contains("About " + title, page);
+        Assert.Contains($"src=\"{site}images/photo.jpg\"", page);
+        Assert.Contains("<option value=\"3\">Sports</option>", page);
+        page = Submit(browser, page, ("CategoryId", "3"));
+        Assert.Contains(title, page);
+        Assert.Contains("Category: sports", page);
+        Assert.Contains("Tags: local, science", page);
+
+        var image = browser.Client.GetAsync("/Content/FeedImages/" + title.Replace(' ', '-') + ".jpg").Result;
+        Assert.Equal(Jpeg, image.Content.ReadAsByteArrayAsync().Result);
+        Assert.Contains(title, Feeds(browser, 6));
+        Assert.Contains(title, Feeds(browser, 5, 3));
+        Assert.DoesNotContain(title, Feeds(browser, 7));
+    }
+
+    [Fact]
+    public void AWebsiteIsSavedOnceAndOnlyByItsHostName()
+    {
+        var (browser, title, site) = Begin("Site");
+        var page = browser.Get("/Submit/GetSubmitUrlDetail?url=" + Uri.EscapeDataString(site));
+        Assert.DoesNotContain("<select id=\"CategoryId\"", page);
+        page = Submit(browser, page);
+        Assert.Contains(title, page);
+        Assert.Contains("Tags: local, science", page);
+        Assert.Contains(title, Feeds(browser, 7));
+        Assert.DoesNotContain(title, Feeds(browser, 6));
+
+        page = browser.Get("/Submit/GetSubmitUrlDetail?url=" + Uri.EscapeDataString(site[7..]));
+        Assert.Contains("Already Exist", page);
+        Assert.Contains("action=\"/Submit/GetSubmitUrlDetail\"", page);
+        Assert.Contains("Needed only Valid HostName", browser.Get("/Submit/GetSubmitUrlDetail?url=" + Uri.EscapeDataString(site + "a/b")));
+    }
+
+    [Fact]
+    public void AnEmptyWebsiteUrlIsMarkedOnTheClient()
+    {
+        var browser = new Browser();
+        browser.Register();
+        var page = browser.Get("/Submit/SubmitUrl");
+        Assert.Contains("data-val-required=\"*\"", page);
+        Assert.Contains("data-valmsg-for=\"Url\"", page);
+        foreach (var script in new[] { "jquery/dist/jquery", "jquery-validation/dist/jquery.validate",
+            "jquery-validation-unobtrusive/dist/jquery.validate.unobtrusive" })
+        {
+            Assert.Contains($"<script src=\"/node_modules/{script}.min.js\"", page);
+            Assert.Equal(HttpStatusCode.OK, browser.Client.GetAsync($"/node_modules/{script}.min.js").Result.StatusCode);
+        }
+    }
+}
