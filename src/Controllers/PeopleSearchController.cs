@@ -1,5 +1,6 @@
 using DataMongo;
 using DataMongo.Entities;
+using MVCMongo.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,13 +40,12 @@ namespace MVCMongo.Controllers
             // there.
             if (modelParameter.CountryName != null && modelParameter.CityName != null)
             {
-                // Age is whole days since BirthDay divided by 365, ignoring leap days, and
-                // compared as a fraction: 9200 days gives 25.2, which passes AgeFrom 18 but fails
-                // AgeTo 25, so the upper bound drops people partway through their last year.
+                // Age is whole years since BirthDay, counted by the calendar, so a 25-year-old
+                // passes AgeTo 25 all through that year.
                 var query =
                     from f in userContext.GetAll<Users>()
-                    where ((DateTime.UtcNow - f.BirthDay).TotalDays / 365 >= Convert.ToInt32(modelParameter.AgeFrom) &&
-                           (DateTime.UtcNow - f.BirthDay).TotalDays / 365 <= Convert.ToInt32(modelParameter.AgeTo) &&
+                    where (UtilityService.GetAge(f.BirthDay) >= Convert.ToInt32(modelParameter.AgeFrom) &&
+                           UtilityService.GetAge(f.BirthDay) <= Convert.ToInt32(modelParameter.AgeTo) &&
                             f.Gender == modelParameter.Gender)
 
                     join userdetailss in userDetailsContext.GetAll<UserDetails>()
@@ -60,8 +60,8 @@ namespace MVCMongo.Controllers
             {
                 var query =
                     from f in userContext.GetAll<Users>()
-                    where ((DateTime.UtcNow - f.BirthDay).TotalDays / 365 >= Convert.ToInt32(modelParameter.AgeFrom) &&
-                           (DateTime.UtcNow - f.BirthDay).TotalDays / 365 <= Convert.ToInt32(modelParameter.AgeTo) &&
+                    where (UtilityService.GetAge(f.BirthDay) >= Convert.ToInt32(modelParameter.AgeFrom) &&
+                           UtilityService.GetAge(f.BirthDay) <= Convert.ToInt32(modelParameter.AgeTo) &&
                             f.Gender == modelParameter.Gender)
 
                     join userdetailss in userDetailsContext.GetAll<UserDetails>()
@@ -75,8 +75,8 @@ namespace MVCMongo.Controllers
             {
                 var query =
                     from f in userContext.GetAll<Users>()
-                    where ((DateTime.UtcNow - f.BirthDay).TotalDays / 365 >= Convert.ToInt32(modelParameter.AgeFrom) &&
-                           (DateTime.UtcNow - f.BirthDay).TotalDays / 365 <= Convert.ToInt32(modelParameter.AgeTo) &&
+                    where (UtilityService.GetAge(f.BirthDay) >= Convert.ToInt32(modelParameter.AgeFrom) &&
+                           UtilityService.GetAge(f.BirthDay) <= Convert.ToInt32(modelParameter.AgeTo) &&
                             f.Gender == modelParameter.Gender)
 
                     join userdetailss in userDetailsContext.GetAll<UserDetails>()
@@ -90,8 +90,8 @@ namespace MVCMongo.Controllers
             {
                 var query =
                     from f in userContext.GetAll<Users>()
-                    where ((DateTime.UtcNow - f.BirthDay).TotalDays / 365 >= Convert.ToInt32(modelParameter.AgeFrom) &&
-                           (DateTime.UtcNow - f.BirthDay).TotalDays / 365 <= Convert.ToInt32(modelParameter.AgeTo) &&
+                    where (UtilityService.GetAge(f.BirthDay) >= Convert.ToInt32(modelParameter.AgeFrom) &&
+                           UtilityService.GetAge(f.BirthDay) <= Convert.ToInt32(modelParameter.AgeTo) &&
                             f.Gender == modelParameter.Gender)
                     select f;
 

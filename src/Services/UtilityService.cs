@@ -56,6 +56,14 @@ namespace MVCMongo.Services
                 return null;
             }
         }
+        public static int GetAge(DateTime birthDay)
+        {
+            var today = DateTime.UtcNow.Date;
+            int age = today.Year - birthDay.Year;
+            if (birthDay.Date > today.AddYears(-age))
+                age--;
+            return age;
+        }
         public static string GetFacebookShareLink(int feedpostId)
         {
             RepositoryBaseMongo repo = new RepositoryBaseMongo("FeedPost");
