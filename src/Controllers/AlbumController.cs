@@ -46,7 +46,7 @@ namespace MVCMongo.Controllers
             repo.InsertOrUpdate(model);
 
             // For finding whether some image is uploaded or not
-            var count1 = picture.Count(x => x != null);
+            var count1 = picture == null ? 0 : picture.Count(x => x != null);
 
             if (count1 != 0)
             {
@@ -126,7 +126,7 @@ namespace MVCMongo.Controllers
             repo.InsertOrUpdate(album);
 
             // For finding whether some image is uploaded or not
-            var count1 = picture.Count(x => x != null);
+            var count1 = picture == null ? 0 : picture.Count(x => x != null);
 
             if (count1 != 0)
             {
@@ -253,6 +253,7 @@ namespace MVCMongo.Controllers
         {
             return !string.IsNullOrEmpty(name)
                 && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0
+                && name.IndexOf('\\') < 0
                 && name != "."
                 && name != "..";
         }

@@ -51,7 +51,7 @@ namespace MVCMongo.Controllers
                 if (!ChatHub.IsUserRegistered(user))
                 {
                     ChatHelper.RemoveCookie(Response);
-                    return RedirectToAction("Group");
+                    return RedirectToAction("Group", new { groupId });
                 }
             }
 
@@ -235,7 +235,7 @@ namespace MVCMongo.Controllers
 
             groupCollection.Delete<Group>(col._id);
 
-            return RedirectToAction("Group");
+            return RedirectToAction("Index");
 
         }
     }

@@ -10,6 +10,7 @@ namespace DataMongo.Entities
         public ObjectId _id { get; set; }
         public int CompanyId { get; set; }
         public string CompanyName { get; set; }
+        public int ProductServiceCategoryId { get; set; }
         [BsonIgnore]
         public List<SelectListItem> ProductServiceCategoryList { get; set; }
     }
