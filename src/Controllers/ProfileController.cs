@@ -114,7 +114,7 @@ namespace MVCMongo.Controllers
             var users = usersRepository.GetAll<Users>().ToList()
                 .Where(x => !(x.UserId == userId));
          
-            var friendLists = friendListRepository.GetAll<FriendList>().ToList();
+            var friendLists = friendListRepository.GetAll<FriendList>().Where(x => x.MyId == userId || x.FriendId == userId).ToList();
          
             if (friendLists.Any())
             {
@@ -245,7 +245,7 @@ namespace MVCMongo.Controllers
                                        .Where(x => !(x.UserId == userId));
                                        
          
-            var friendLists = friendListRepository.GetAll<FriendList>().ToList();
+            var friendLists = friendListRepository.GetAll<FriendList>().Where(x => x.MyId == userId || x.FriendId == userId).ToList();
             
             if (friendLists.Any())
             {
@@ -760,6 +760,36 @@ namespace MVCMongo.Controllers
             return RedirectToAction("UserProfileEdit");
         }
 
+        public ActionResult UserProfileEdit()
+        {
+            RepositoryBaseMongo country = new RepositoryBaseMongo("Country");
+            RepositoryBaseMongo state = new RepositoryBaseMongo("State");
+            UserProfileViewModel model = new UserProfileViewModel
+            {
+                Users = new RepositoryBaseMongo("Users").Find<Users>(userId),
+                UserDetails = new RepositoryBaseMongo("UserDetails").GetAll<UserDetails>().FirstOrDefault(x => x.UserId == userId),
+                UserAcademyInfos = new RepositoryBaseMongo("UserAcademyInfo").GetAll<UserAcademyInfo>().Where(x => x.UserId == userId),
+                UserCompanyInfos = new RepositoryBaseMongo("UserCompanyInfo").GetAll<UserCompanyInfo>().Where(x => x.UserId == userId),
+                UserSkills = new RepositoryBaseMongo("UserSkill").GetAll<UserSkill>().Where(x => x.UserId == userId),
+                UserPortfolios = new RepositoryBaseMongo("UserPortfolio").GetAll<UserPortfolio>().Where(x => x.UserId == userId),
+                YearList = Enumerable.Range(DateTime.UtcNow.AddYears(-80).Year, 81).ToList(),
+                DegreeList = EnumList(typeof(DegreeEnum)),
+                CityList = EnumList(typeof(CityEnum)),
+                CountryList = new SelectList(country.GetAll<Country>(), "CountryID", "Title"),
+                StateList = new SelectList(state.GetAll<State>(), "StateId", "Title"),
+                EyeColorList = EnumList(typeof(EyeColorEnum)),
+                LivingList = EnumList(typeof(LivingEnum)),
+                HabitList = EnumList(typeof(HabitualEnum))
+            };
+            return View(model);
+        }
+
+        private static SelectList EnumList(Type type)
+        {
+            return new SelectList(Enum.GetValues(type).Cast<object>()
+                .Select(x => new SelectListItem { Text = x.ToString(), Value = Convert.ToInt32(x).ToString() }), "Value", "Text");
+        }
+
         [HttpPost]
         public ActionResult UserProfileEdit(UserProfileViewModel model, string dob_month, string dob_day, string dob_year)
         {
@@ -770,7 +800,7 @@ namespace MVCMongo.Controllers
             user.LastName = model.Users.LastName;
 
             var dt = dob_month + "/" + dob_day + "/" + dob_year;
-            user.BirthDay = Convert.ToDateTime(dt).AddDays(1);
+            user.BirthDay = Convert.ToDateTime(dt);
 
             user.Gender = model.Users.Gender;
             user.BhUsername = model.Users.BhUsername;
@@ -792,11 +822,11 @@ namespace MVCMongo.Controllers
             var share_this = "share this";
 
             var title = "";
-            if (Request.Params[0] == null)
+            if (url == null)
             {
                 return Content(null);
             }
-            string URL = Request.Params[0];
+            string URL = url;
             if (!URL.Contains("http://") && !URL.Contains("https://"))
             {
                 URL = "http://" + URL;
