@@ -1,4 +1,5 @@
 using System.Net.Http.Headers;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace MVCMongo.Tests;
@@ -80,8 +81,11 @@ public class PeopleSearchTests
     }
 
     [Fact]
-    public void TheHotmailConsentAddressCarriesTheOffer()
+    public void TheFriendInvitePageLinksTheHotmailConsentAddressWithItsOffer()
     {
-        Assert.Contains("ps=Contacts.View", new Browser().Get("/Contact/GetHotmailContacts"));
+        var browser = new Browser();
+        browser.Register();
+        var link = Regex.Match(browser.Get("/Profile/FriendInvite"), "class=\"contacts\" href=\"([^\"]+)\">Hotmail").Groups[1].Value;
+        Assert.Contains("ps=Contacts.View", browser.Get(link));
     }
 }
