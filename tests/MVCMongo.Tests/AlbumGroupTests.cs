@@ -63,11 +63,13 @@ public class AlbumGroupTests
         Assert.Null(Upload(b, "c.txt"));
 
         var page = b.PostPage("/Album/AlbumAdd", ("AlbumId", "0"), ("Name", name), ("picture", jpg), ("picture", png));
-        var dir = $"/Content/UserProfile/UserUploadedPic/Albums/{Regex.Match(page, $"AlbumDetails/(\\d+)\">{name}<").Groups[1].Value}/";
+        var id = Regex.Match(page, $"AlbumDetails/(\\d+)\">{name}<").Groups[1].Value;
+        var dir = $"/Content/UserProfile/UserUploadedPic/Albums/{id}/";
         Assert.Contains($"src=\"{dir}{png}\"", page);
         Assert.Equal("a.jpg", b.Get(dir + jpg));
         Assert.Equal("b.png", b.Get(dir + png));
         Assert.Equal(HttpStatusCode.NotFound, Status(b, "/Content/AlbumImageTemp/" + jpg));
+        Assert.Contains($"/Album/AlbumDetails/{id}\">added a new Photo</a>", b.Get("/Profile/Index"));
 
         page = b.Get(Regex.Match(page, "/Album/AlbumDetails/\\d+").Value);
         Assert.Contains(name, page);
