@@ -66,7 +66,7 @@ namespace MVCMongo.Controllers
             }
 
 
-            var _posts = _Posts.OrderByDescending(feed => feed.FeedPostId).AsEnumerable().Select(feed =>
+            var _posts = (feedtype == 3 ? _Posts.AsEnumerable() : _Posts.OrderByDescending(feed => feed.FeedPostId)).AsEnumerable().Select(feed =>
                 {
                     
                     var FeedImage = System.Configuration.ConfigurationManager.AppSettings["ImageLinkUrl"] + feed.ImageURL1;
