@@ -33,7 +33,7 @@ public class AlbumGroupTests
         a.Register("Ann", aName[4..]);
         var b = new Browser();
         b.Register("Bob", bName[4..]);
-        var bId = GroupPost(b, -1, "").Content.ReadFromJsonAsync<JsonElement>().Result.GetProperty("userId").ToString();
+        var bId = a.FindUserId(bName[4..]).ToString();
         a.Get("/Profile/FriendRequest/" + bId);
         var request = Regex.Match(b.Get("/Album/Album"), "friendRId=(\\d+)&amp;type=c").Groups[1].Value;
         b.Get($"/Profile/NotificationOff?friendRId={request}&type=c");

@@ -38,6 +38,10 @@ public class Browser
         return email;
     }
 
+    /// <summary>The id of the first user that the profile search for the given name lists.</summary>
+    public int FindUserId(string name) =>
+        int.Parse(Regex.Match(Get("/Profile/Search?search=" + name), @"FriendRequest/(\d+)").Groups[1].Value);
+
     /// <summary>The text of a page, without its tags.</summary>
     public static string Text(string html) => WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " "));
 }

@@ -29,10 +29,6 @@ public class ProfileTests
         return b.Client.PostAsync(path, content).Result;
     }
 
-    /// <summary>The id of the user a search by lastName shows first.</summary>
-    static int FindId(Browser b, string lastName) =>
-        int.Parse(Regex.Match(b.Get("/Profile/Search?search=" + lastName), @"FriendRequest/(\d+)").Groups[1].Value);
-
     /// <summary>Two new users, Ada A{tag} and Bob B{tag}.</summary>
     static (Browser A, Browser B, string Tag) Pair()
     {
@@ -47,7 +43,7 @@ public class ProfileTests
     /// <summary>a asks b to be friends; b answers the request with type; returns b's id.</summary>
     static int Befriend(Browser a, Browser b, string tag, string type)
     {
-        var bId = FindId(a, "B" + tag);
+        var bId = a.FindUserId("B" + tag);
         a.Get("/Profile/FriendRequest/" + bId);
         var page = b.Get("/Profile/Index");
         Assert.Contains("Ada A" + tag, Browser.Text(page[page.IndexOf("Friend requests (1)")..page.IndexOf("<h3>Friends</h3>")]));
@@ -135,7 +131,7 @@ public class ProfileTests
         Assert.DoesNotContain("FriendRequest/" + bId, a.Get("/Profile/Search?search=B" + tag));
         var c = new Browser();
         c.Register();
-        Assert.Equal(bId, FindId(c, "B" + tag));
+        Assert.Equal(bId, c.FindUserId("B" + tag));
         Assert.Contains("FriendRequest/" + bId, c.Get("/Profile/FriendInvite"));
         Assert.DoesNotContain("FriendRequest/" + bId, a.Get("/Profile/FriendInvite"));
     }
