@@ -37,6 +37,9 @@ BsonDocument Run(BsonDocument command, List<BsonDocument> payload)
 {
     var name = command.GetElement(0).Name;
     var ns = command.GetValue("$db", "admin").AsString + "." + command[0];
+    // A write's documents come in a payload section, or inline in the command.
+    List<BsonDocument> Batch(string field) =>
+        payload.Count > 0 ? payload : command[field].AsBsonArray.Select(d => d.AsBsonDocument).ToList();
     switch (name)
     {
         case "hello":
@@ -64,13 +67,13 @@ BsonDocument Run(BsonDocument command, List<BsonDocument> payload)
         }
         case "insert":
         {
-            var documents = payload.Count > 0 ? payload : command["documents"].AsBsonArray.Select(d => d.AsBsonDocument).ToList();
+            var documents = Batch("documents");
             Collection(ns).AddRange(documents);
             return new BsonDocument { { "n", documents.Count }, { "ok", 1 } };
         }
         case "update":
         {
-            var updates = payload.Count > 0 ? payload : command["updates"].AsBsonArray.Select(d => d.AsBsonDocument).ToList();
+            var updates = Batch("updates");
             var documents = Collection(ns);
             int matched = 0;
             var upserted = new BsonArray();
@@ -100,7 +103,7 @@ BsonDocument Run(BsonDocument command, List<BsonDocument> payload)
         }
         case "delete":
         {
-            var deletes = payload.Count > 0 ? payload : command["deletes"].AsBsonArray.Select(d => d.AsBsonDocument).ToList();
+            var deletes = Batch("deletes");
             var documents = Collection(ns);
             int removed = 0;
             foreach (var delete in deletes)
