@@ -157,9 +157,9 @@ namespace MVCMongo.Filters
             {
                 string response = string.Empty;
                 HttpWebRequest requestObject = (HttpWebRequest)HttpWebRequest.Create(requestUrl.ToString());
-                HttpWebResponse webResp = (HttpWebResponse)requestObject.GetResponse();
-                StreamReader objStream = new StreamReader(webResp.GetResponseStream());
-                response = objStream.ReadToEnd();
+                using (HttpWebResponse webResp = (HttpWebResponse)requestObject.GetResponse())
+                using (StreamReader objStream = new StreamReader(webResp.GetResponseStream()))
+                    response = objStream.ReadToEnd();
                 string[] splitArray = response.Split('&');
                 if (splitArray.Length > 3)
                 {
@@ -212,9 +212,9 @@ namespace MVCMongo.Filters
 
                 string response = string.Empty;
                 HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(objStrBuild.ToString());
-                HttpWebResponse httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream());
-                response = streamReader.ReadToEnd();
+                using (HttpWebResponse httpResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
+                    response = streamReader.ReadToEnd();
                 string[] splitArray = response.Split('&');
                 if (splitArray.Length > 5)
                 {
@@ -244,7 +244,7 @@ namespace MVCMongo.Filters
         private List<string> RetriveContacts()
         {
             OAuthBase objOAuth = new OAuthBase();
-            Uri uri = new Uri(@"http://social.yahooapis.com/v1/user/" + OauthYahooGuid + "/contacts?format=XML");
+            Uri uri = new Uri(@"https://social.yahooapis.com/v1/user/" + OauthYahooGuid + "/contacts?format=XML");
             string nonce = objOAuth.GenerateNonce();
             string timeStamp = objOAuth.GenerateTimeStamp();
             string signatureBase, normalizedUri;
@@ -259,10 +259,9 @@ namespace MVCMongo.Filters
                 requestObject.Method = "GET";
                 string headerValue = @"Authorization: OAuth realm=""yahooapis.com"",oauth_consumer_key=""" + ConsumerKey + @""",oauth_nonce=""" + nonce + @""",oauth_signature_method=""HMAC-SHA1"",oauth_timestamp=""" + timeStamp + @""",oauth_token=""" + OauthToken + @""",oauth_version=""1.0"",oauth_signature=""" + HttpUtility.UrlEncode(signature) + @"""";
                 requestObject.Headers.Add(headerValue);
-                HttpWebResponse webResp = (HttpWebResponse)requestObject.GetResponse();
-                StreamReader objStream = new StreamReader(webResp.GetResponseStream());
-
-                response = objStream.ReadToEnd();
+                using (HttpWebResponse webResp = (HttpWebResponse)requestObject.GetResponse())
+                using (StreamReader objStream = new StreamReader(webResp.GetResponseStream()))
+                    response = objStream.ReadToEnd();
 
                 XmlDocument objDoc = new XmlDocument();
                 objDoc.LoadXml(response);
