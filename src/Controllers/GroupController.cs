@@ -60,31 +60,34 @@ namespace MVCMongo.Controllers
             model.ChatModel = null;
             model.PostType = "1";
 
-            var chatUser = new ChatUser()
+            if (user == null && !ChatHub.IsEmailInChatUser(WebSecurity.CurrentUserName))
             {
-                Email = WebSecurity.CurrentUserName,
-                Name = WebSecurity.CurrentUserName,
-                ProfilePictureUrl = WebSecurity.CurrentUserName,
-                Id = new Random().Next(100000),
-                Status = ChatUser.StatusType.Online,
-                RoomId = "chatjs-room"
-            };
-            ChatHub.RegisterNewUser(chatUser);
+                var chatUser = new ChatUser()
+                {
+                    Email = WebSecurity.CurrentUserName,
+                    Name = WebSecurity.CurrentUserName,
+                    ProfilePictureUrl = "/content/UserProfile/User/" + UtilityService.GetCurrentUserImage(WebSecurity.CurrentUserId),
+                    Id = new Random().Next(100000),
+                    Status = ChatUser.StatusType.Online,
+                    RoomId = "chatjs-room"
+                };
+                ChatHub.RegisterNewUser(chatUser);
 
-            // set up the default chat room if it doesn't  exist
-            ChatServer.SetupRoomIfNonexisting("chatjs-room");
+                // set up the default chat room if it doesn't  exist
+                ChatServer.SetupRoomIfNonexisting("chatjs-room");
 
-            // register the new user with the default chat room
-            ChatServer.Rooms["chatjs-room"].RegisterNewUser(chatUser);
+                // register the new user with the default chat room
+                ChatServer.Rooms["chatjs-room"].RegisterNewUser(chatUser);
 
-            ChatHelper.CreateNewUserCookie(Response, chatUser);
+                ChatHelper.CreateNewUserCookie(Response, chatUser);
+            }
 
             model.ChatModel = new ChatViewModel()
             {
                 IsUserAuthenticated = true,
                 UserId = userId,
                 UserName = WebSecurity.CurrentUserName,
-                UserProfilePictureUrl = WebSecurity.CurrentUserName
+                UserProfilePictureUrl = "/content/UserProfile/User/" + UtilityService.GetUserImageByUserName(WebSecurity.CurrentUserName)
             };
 
             return View(model);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Web;
@@ -124,6 +125,7 @@ namespace MVCMongo.Controllers
 
             }
 
+            search = search ?? string.Empty;
             var user = users.Where(x => x.FirstName.ToLower().Contains(search.ToLower()) || x.LastName.ToLower().Contains(search.ToLower())).ToList();
         
             return View(user);
@@ -157,7 +159,7 @@ namespace MVCMongo.Controllers
         {
 
             RepositoryBaseMongo friendRequestRepository = new RepositoryBaseMongo("FriendRequest");
-            var friendRequest = friendRequestRepository.GetAll<FriendRequest>().Where(f => f.FriendRequestId == friendRId).ToList();
+            var friendRequest = friendRequestRepository.GetAll<FriendRequest>().Where(f => f.FriendRequestId == friendRId && f.ReceiverId == userId).ToList();
             if (friendRequest.Any())
             {
                 var repository = friendRequest.FirstOrDefault();
@@ -345,7 +347,7 @@ namespace MVCMongo.Controllers
             //Image
 
             var file = Request.Files[0];
-            if (file != null && file.ContentLength > 0)
+            if (file != null && file.ContentLength > 0 && UtilityService.IsImageFile(file.FileName))
             {
                 var fileName = Path.GetFileName(file.FileName);
                 if (fileName != null)
@@ -800,14 +802,14 @@ namespace MVCMongo.Controllers
             user.LastName = model.Users.LastName;
 
             var dt = dob_month + "/" + dob_day + "/" + dob_year;
-            user.BirthDay = Convert.ToDateTime(dt);
+            user.BirthDay = Convert.ToDateTime(dt, CultureInfo.InvariantCulture);
 
             user.Gender = model.Users.Gender;
             user.BhUsername = model.Users.BhUsername;
             var file = Request.Files[0];
-            if (file != null && file.ContentLength > 0)
+            if (file != null && file.ContentLength > 0 && UtilityService.IsImageFile(file.FileName))
             {
-                user.ImageUrl = Path.GetFileName(file.FileName);
+                user.ImageUrl = Guid.NewGuid() + Path.GetExtension(file.FileName).ToLower();
                 var path = Path.Combine(Server.MapPath("~/Content/UserProfile/User/"), user.ImageUrl);
                 file.SaveAs(path);
             }
@@ -842,6 +844,10 @@ namespace MVCMongo.Controllers
 
             try
             {
+                if (!UtilityService.IsPublicUrl(URL))
+                {
+                    return Content(null);
+                }
                 var html = web.Load(URL);
                 if (html.DocumentNode != null)
                 {
@@ -849,28 +855,28 @@ namespace MVCMongo.Controllers
                     var bodyNode = html.DocumentNode.SelectSingleNode("//p");
                     if (titleNode != null)
                     {
-                        htmlCode.Append("<a href='" + URL + "' target='blank'>");
+                        htmlCode.Append("<a href='" + HttpUtility.HtmlEncode(URL) + "' target='blank'>");
                         if (titleNode.InnerText.Count() > 100)
                         {
                             title = titleNode.InnerText.Substring(0, 100);
-                            htmlCode.Append(title + "</a>");
+                            htmlCode.Append(HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(title)) + "</a>");
                         }
                         else
                         {
                             title = titleNode.InnerText;
-                            htmlCode.Append(title + "</a>");
+                            htmlCode.Append(HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(title)) + "</a>");
                         }
 
                         if (bodyNode != null)
                         {
                             if (bodyNode.InnerText.Count() > 200)
                             {
-                                htmlCode.Append("<p>" + bodyNode.InnerText.Substring(0, 200));
+                                htmlCode.Append("<p>" + HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(bodyNode.InnerText.Substring(0, 200))));
                                 htmlCode.Append("...");
                             }
                             else
                             {
-                                htmlCode.Append("<p>" + bodyNode.InnerText + "</p>");
+                                htmlCode.Append("<p>" + HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(bodyNode.InnerText)) + "</p>");
                             }
                         }
 
@@ -899,13 +905,13 @@ namespace MVCMongo.Controllers
                 else
                 {
                     htmlCode.Append("<a href='#'>");
-                    htmlCode.Append(URL + "</a>");
+                    htmlCode.Append(HttpUtility.HtmlEncode(URL) + "</a>");
                 }
             }
             catch (Exception)
             {
                 htmlCode.Append("<a href='#'>");
-                htmlCode.Append(URL + "</a>");
+                htmlCode.Append(HttpUtility.HtmlEncode(URL) + "</a>");
             }
 
             if (URL.Length > 50)
@@ -993,31 +999,34 @@ namespace MVCMongo.Controllers
 
 
             // No user there - so let us create a new one.
-            var user = new ChatUser
+            if (chatUser == null && !ChatHub.IsEmailInChatUser(WebSecurity.CurrentUserName))
             {
-                Name = WebSecurity.CurrentUserName,
-                Email = WebSecurity.CurrentUserName,
-                ProfilePictureUrl = WebSecurity.CurrentUserName,
-                Id = new Random().Next(100000),
-                Status = ChatUser.StatusType.Online,
-                RoomId = "chatjs-room"
-            };
+                var user = new ChatUser
+                {
+                    Name = WebSecurity.CurrentUserName,
+                    Email = WebSecurity.CurrentUserName,
+                    ProfilePictureUrl = "/content/UserProfile/User/" + UtilityService.GetCurrentUserImage(WebSecurity.CurrentUserId),
+                    Id = new Random().Next(100000),
+                    Status = ChatUser.StatusType.Online,
+                    RoomId = "chatjs-room"
+                };
 
-            // sync with SignalR hub
-            ChatHub.RegisterNewUser(user);
+                // sync with SignalR hub
+                ChatHub.RegisterNewUser(user);
 
-            // Join default room.
-            ChatServer.SetupRoomIfNonexisting("chatjs-room");
-            ChatServer.Rooms["chatjs-room"].RegisterNewUser(user);
+                // Join default room.
+                ChatServer.SetupRoomIfNonexisting("chatjs-room");
+                ChatServer.Rooms["chatjs-room"].RegisterNewUser(user);
 
-            // Add cookie for next request when we renew.
-            ChatHelper.CreateNewUserCookie(Response, user);
+                // Add cookie for next request when we renew.
+                ChatHelper.CreateNewUserCookie(Response, user);
+            }
             model.ChatModel = new ChatViewModel
             {
                 IsUserAuthenticated = true,
                 UserId = userId,
                 UserName = WebSecurity.CurrentUserName,
-                UserProfilePictureUrl = WebSecurity.CurrentUserName
+                UserProfilePictureUrl = "/content/UserProfile/User/" + UtilityService.GetUserImageByUserName(WebSecurity.CurrentUserName)
 
 
             };
@@ -1083,6 +1092,8 @@ namespace MVCMongo.Controllers
            
 
             RepositoryBaseMongo feedandUserMapping = new RepositoryBaseMongo("FeedandUserMapping");
+            foreach (var oldMapping in feedandUserMapping.GetAll<FeedandUserMapping>().Where(x => x.UserID == userId).ToList())
+                feedandUserMapping.Delete(oldMapping);
 
             if (category != null && category.Any())
             {

@@ -18,6 +18,22 @@ namespace MVCMongo.Controllers
     [Authorize]
     public class SubmitController : Controller
     {
+        private static readonly object FeedPostLock = new object();
+        private static int lastFeedPostId;
+
+        /// <summary>
+        /// The id for a new post: the next after the stored ones, and after every id handed out before,
+        /// so that two submissions at the same time get ids of their own.
+        /// </summary>
+        private static int NextFeedPostId(int next)
+        {
+            lock (FeedPostLock)
+            {
+                lastFeedPostId = Math.Max(lastFeedPostId + 1, next);
+                return lastFeedPostId;
+            }
+        }
+
         // GET: /Submit/
 
         public ActionResult Index()
@@ -27,13 +43,18 @@ namespace MVCMongo.Controllers
         public ActionResult GetUrlDetail(string url)
         {
             UrlInfoViewModel urlInfoViewModel = new UrlInfoViewModel();
+            if (!UtilityService.IsPublicUrl(url))
+            {
+                ModelState.AddModelError("", "Needed a public web address");
+                return View("Index");
+            }
 
             HttpWebRequest myHttpWebRequest1 = (HttpWebRequest)WebRequest.Create(new Uri(url));
             myHttpWebRequest1.Method = "GET";
-            HttpWebResponse myHttpWebResponse1 = (HttpWebResponse)myHttpWebRequest1.GetResponse();
-            StreamReader myStreamReader1 = new StreamReader(myHttpWebResponse1.GetResponseStream());
-            string RES = myStreamReader1.ReadToEnd();
-            myHttpWebResponse1.Close();
+            string RES;
+            using (HttpWebResponse myHttpWebResponse1 = (HttpWebResponse)myHttpWebRequest1.GetResponse())
+            using (StreamReader myStreamReader1 = new StreamReader(myHttpWebResponse1.GetResponseStream()))
+                RES = myStreamReader1.ReadToEnd();
             // Take one response So Save Bandwith...
             HtmlDocument doc = new HtmlDocument();
             doc.LoadHtml(RES);
@@ -42,7 +63,7 @@ namespace MVCMongo.Controllers
 
             //Get Description of WebPage
             urlInfoViewModel.Description = doc.DocumentNode.Descendants().
-            Where(x => x.Name.ToLower() == "meta" && x.Attributes["name"] != null && x.Attributes["name"].Value.ToLower() == "description").
+            Where(x => x.Name.ToLower() == "meta" && x.Attributes["name"] != null && x.Attributes["name"].Value.ToLower() == "description" && x.Attributes["content"] != null).
             Select(x => x.Attributes["content"].Value).FirstOrDefault();
 
             //Get Image of WebPage
@@ -81,7 +102,7 @@ namespace MVCMongo.Controllers
             int maxFeedPostId = 0;
             if (feedPostList.Any())
                 maxFeedPostId = feedPostList.Max(x => x.FeedPostId);
-            maxFeedPostId = maxFeedPostId + 1;
+            maxFeedPostId = NextFeedPostId(maxFeedPostId + 1);
             FeedPost feedPost = new FeedPost();
             int i = 0;
             if (Tag != null && Tag.Any())
@@ -144,7 +165,7 @@ namespace MVCMongo.Controllers
             }
             Uri myUri = new Uri(url);
             string[] actualArray = myUri.AbsolutePath.Split('/');
-            if (actualArray.Count() > 2)
+            if (actualArray.Count() > 2 || actualArray[1] != "" || !UtilityService.IsPublicUrl(url))
             {
                 ModelState.AddModelError("", "Needed only Valid HostName");
                 return View("SubmitUrl");
@@ -153,10 +174,10 @@ namespace MVCMongo.Controllers
 
             HttpWebRequest myHttpWebRequest1 = (HttpWebRequest)WebRequest.Create(new Uri(url));
             myHttpWebRequest1.Method = "GET";
-            HttpWebResponse myHttpWebResponse1 = (HttpWebResponse)myHttpWebRequest1.GetResponse();
-            StreamReader myStreamReader1 = new StreamReader(myHttpWebResponse1.GetResponseStream());
-            string RES = myStreamReader1.ReadToEnd();
-            myHttpWebResponse1.Close();
+            string RES;
+            using (HttpWebResponse myHttpWebResponse1 = (HttpWebResponse)myHttpWebRequest1.GetResponse())
+            using (StreamReader myStreamReader1 = new StreamReader(myHttpWebResponse1.GetResponseStream()))
+                RES = myStreamReader1.ReadToEnd();
             // Take one response So Save Bandwith...
             HtmlDocument doc = new HtmlDocument();
             doc.LoadHtml(RES);
@@ -165,7 +186,7 @@ namespace MVCMongo.Controllers
 
             //Get Description of WebPage
             urlInfoViewModel.Description = doc.DocumentNode.Descendants().
-            Where(x => x.Name.ToLower() == "meta" && x.Attributes["name"] != null && x.Attributes["name"].Value.ToLower() == "description").
+            Where(x => x.Name.ToLower() == "meta" && x.Attributes["name"] != null && x.Attributes["name"].Value.ToLower() == "description" && x.Attributes["content"] != null).
             Select(x => x.Attributes["content"].Value).FirstOrDefault();
 
             //Get Image of WebPage
@@ -215,7 +236,7 @@ namespace MVCMongo.Controllers
             int maxFeedPostId = 0;
             if (feedPostList.Any())
                 maxFeedPostId = feedPostList.Max(x => x.FeedPostId);
-            maxFeedPostId = maxFeedPostId + 1;
+            maxFeedPostId = NextFeedPostId(maxFeedPostId + 1);
             FeedPost feedPost = new FeedPost();
             int i = 0;
             if (Tag != null && Tag.Any())

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -34,7 +35,7 @@ namespace MVCMongo.Services
                     {
 
                         kk = match.Groups[1].Value;
-                        kk1 = new Uri(kk).ToString().ToLower();
+                        kk1 = new Uri(new Uri(stringUrl), kk).ToString().ToLower();
                         if ((kk1.Contains("/media/") || kk1.Contains("/assets/img/") ||
                             kk1.Contains("/assets/images/") ||
                             kk1.Contains("/assets/") ||
@@ -135,8 +136,10 @@ namespace MVCMongo.Services
         {
             try
             {
-                WebClient webClient = new WebClient();
-                webClient.DownloadFile(imageUrl, saveurl);
+                if (!IsPublicUrl(imageUrl))
+                    return false;
+                using (WebClient webClient = new WebClient())
+                    webClient.DownloadFile(imageUrl, saveurl);
                 Thread.Sleep(1000);
                 return true;
             }
@@ -144,6 +147,32 @@ namespace MVCMongo.Services
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Whether a web address is http or https and its host is on no loopback, private or link-local address,
+        /// so that the site fetches no page of its own machine or network for a user.
+        /// </summary>
+        public static bool IsPublicUrl(string url)
+        {
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+                return false;
+            foreach (var address in Dns.GetHostAddresses(uri.DnsSafeHost))
+            {
+                var ip = address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
+                var b = ip.GetAddressBytes();
+                if (IPAddress.IsLoopback(ip) || ip.Equals(IPAddress.IPv6Any) || ip.IsIPv6LinkLocal || ip.IsIPv6SiteLocal || (b.Length == 16 && (b[0] & 0xFE) == 0xFC)
+                    || (b.Length == 4 && (b[0] == 0 || b[0] == 10 || b[0] == 127 || (b[0] == 169 && b[1] == 254) || (b[0] == 172 && (b[1] & 0xF0) == 16) || (b[0] == 192 && b[1] == 168))))
+                    return false;
+            }
+            return true;
+        }
+
+        public static bool IsImageFile(string fileName)
+        {
+            var extension = Path.GetExtension(fileName).ToLower();
+            return extension == ".jpg" || extension == ".png" || extension == ".jpeg";
         }
 
         public static string GetUserNamebyId(int id)

@@ -13,6 +13,10 @@ public class Browser
 {
     public const string Site = "http://127.0.0.1:8080";
 
+    /// <summary>The address on which tests serve the pages that the site fetches: the site fetches none from an internal
+    /// address, so ./test puts this documentation address on the loopback device.</summary>
+    public const string PageHost = "198.51.100.1";
+
     public HttpClient Client { get; }
 
     public Browser()

@@ -20,12 +20,12 @@ public class ProfileTests
         JsonNode.Parse(PostJson(b, "/api/WallPost", new { Post = new { Message = message }, Source = detail == null ? "" : "share this", FeedSourceDetail = detail })
             .Content.ReadAsStringAsync().Result);
 
-    static HttpResponseMessage PostMultipart(Browser b, string path, byte[] file, params (string Name, string Value)[] fields)
+    static HttpResponseMessage PostMultipart(Browser b, string path, byte[] file, string fileName, params (string Name, string Value)[] fields)
     {
         var content = new MultipartFormDataContent();
         foreach (var f in fields)
             content.Add(new StringContent(f.Value), f.Name);
-        content.Add(new ByteArrayContent(file), "file", "pic.png");
+        content.Add(new ByteArrayContent(file), "file", fileName);
         return b.Client.PostAsync(path, content).Result;
     }
 
@@ -71,7 +71,7 @@ public class ProfileTests
     {
         var port = new Random().Next(20000, 40000);
         using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Prefixes.Add($"http://{Browser.PageHost}:{port}/");
         listener.Start();
         Task.Run(() =>
         {
@@ -84,8 +84,9 @@ public class ProfileTests
         });
         var b = new Browser();
         b.Register();
-        var data = JsonNode.Parse(b.PostPage("/Profile/StreamData", ("url", $"http://127.0.0.1:{port}/page")));
+        var data = JsonNode.Parse(b.PostPage("/Profile/StreamData", ("url", $"http://{Browser.PageHost}:{port}/wiki/Ender's_Game")));
         Assert.Equal("Shared page title", (string)data["Title"]);
+        Assert.Contains($"<a href='http://{Browser.PageHost}:{port}/wiki/Ender&#39;s_Game' target='blank'>", (string)data["Body"]);
         Assert.Contains("Shared page body.", (string)data["StreamData"]);
 
         var tag = Tag();
@@ -120,7 +121,11 @@ public class ProfileTests
         Assert.Contains("Bob B" + tag, wall[wall.IndexOf("Friends in the chat room")..]);
         Assert.Contains("Bob B" + tag, Main(a.Get("/Profile/FriendListAll")));
         Assert.Contains("Ada A" + tag, Main(b.Get("/Profile/FriendListAll")));
-        var friendPosts = Browser.Text(b.Get("/Profile/FriendPost"));
+        var friendPosts = b.Get("/Profile/FriendPost");
+        Assert.Contains("<img src=\"/content/UserProfile/User/", friendPosts);
+        wall = Browser.Text(a.Get("/Profile/Index"));
+        Assert.Contains("Bob B" + tag, wall[wall.IndexOf("Friends in the chat room")..]);
+        friendPosts = Browser.Text(friendPosts);
         Assert.Contains("from a " + tag, friendPosts);
         Assert.DoesNotContain("from b " + tag, friendPosts);
         var profile = Main(a.Get("/Profile/UserFriendProfile?friendId=" + bId));
@@ -146,12 +151,26 @@ public class ProfileTests
     }
 
     [Fact]
+    public void OnlyItsReceiverAnswersAFriendRequest()
+    {
+        var (a, b, tag) = Pair();
+        a.Get("/Profile/FriendRequest/" + a.FindUserId("B" + tag));
+        var requestId = Regex.Match(b.Get("/Profile/Index"), @"NotificationOff\?friendRId=(\d+)").Groups[1].Value;
+        var c = new Browser();
+        c.Register();
+        c.Get($"/Profile/NotificationOff?friendRId={requestId}&type=c");
+        Assert.DoesNotContain("Ada A" + tag, c.Get("/Profile/FriendListAll"));
+        Assert.Contains("Friend requests (1)", b.Get("/Profile/Index"));
+    }
+
+    [Fact]
     public void SearchFindsAUserByPartOfANameAndLeavesOutOneself()
     {
         var (a, b, tag) = Pair();
         var page = a.Get("/Profile/Search?search=" + tag[1..]);
         Assert.Single(Regex.Matches(page, @"FriendRequest/\d+"));
         Assert.Contains("Bob B" + tag, page);
+        Assert.Contains("Bob B" + tag, a.Get("/Profile/Search"));
     }
 
     [Fact]
@@ -160,7 +179,7 @@ public class ProfileTests
         var b = new Browser();
         b.Register();
         var tag = Tag();
-        PostMultipart(b, "/Profile/UserProfileEdit", [], ("Users.FirstName", "First" + tag), ("Users.LastName", "Last" + tag),
+        PostMultipart(b, "/Profile/UserProfileEdit", [], "pic.png", ("Users.FirstName", "First" + tag), ("Users.LastName", "Last" + tag),
             ("Users.BhUsername", "bh" + tag), ("Users.Gender", "female"), ("dob_month", "5"), ("dob_day", "17"), ("dob_year", "1990"));
         b.Post("/Profile/UserProfileContact", ("UserDetails.MobileNo", "555" + tag), ("UserDetails.Country", "Norway"),
             ("UserDetails.City", "Bergen"), ("UserDetails.Religion", "none"));
@@ -170,7 +189,7 @@ public class ProfileTests
             ("UserDetails.SmokingHabitId", "3"), ("UserDetails.Language", "lang " + tag));
         b.Post("/Profile/UserProfileAcademyInfo", ("ScName", "school " + tag), ("ScDegreeId", "3"), ("ScStartDate", "2001"), ("ScEndDate", "2005"));
         b.Post("/Profile/UserProfileSkillInfo", ("Title", "skill " + tag), ("Description", "skill text"));
-        PostMultipart(b, "/Profile/UserProfilePortfolioInfo", [1, 2, 3], ("Title", "work " + tag), ("Description", "work text"));
+        PostMultipart(b, "/Profile/UserProfilePortfolioInfo", [1, 2, 3], "pic.png", ("Title", "work " + tag), ("Description", "work text"));
         b.Post("/Profile/UserProfileCompanyInfo", ("CompanyName", "company " + tag), ("CompanyStartDate", "2006"), ("CompanyEndDate", "2010"));
 
         var page = b.Get("/Profile/UserProfileEdit");
@@ -199,10 +218,23 @@ public class ProfileTests
     }
 
     [Fact]
+    public void EachUploadedPictureKeepsANameOfItsOwnAndOnlyImagesAreKept()
+    {
+        var (a, b, tag) = Pair();
+        foreach (var (user, picture) in new[] { (a, new byte[] { 1 }), (b, new byte[] { 2 }) })
+            PostMultipart(user, "/Profile/UserProfileEdit", picture, "pic.png", ("Users.FirstName", "F"), ("Users.LastName", "L" + tag),
+                ("dob_month", "1"), ("dob_day", "2"), ("dob_year", "1980"));
+        var image = Regex.Match(a.Get("/Profile/UserProfileEdit"), @"/Content/UserProfile/User/[\w.-]+").Value;
+        Assert.Equal([1], a.Client.GetByteArrayAsync(image).Result);
+        PostMultipart(a, "/Profile/UserProfilePortfolioInfo", [1], "work.txt", ("Title", "work " + tag), ("Description", "text"));
+        Assert.DoesNotMatch(@"UserPortfolio/[\w-]+\.txt", a.Get("/Profile/UserProfileEdit"));
+    }
+
+    [Fact]
     public void CheckBhUserNameTellsATakenNameFromAFreeOne()
     {
         var (a, b, tag) = Pair();
-        PostMultipart(a, "/Profile/UserProfileEdit", [], ("Users.FirstName", "A"), ("Users.LastName", "B"), ("Users.BhUsername", "bh" + tag),
+        PostMultipart(a, "/Profile/UserProfileEdit", [], "pic.png", ("Users.FirstName", "A"), ("Users.LastName", "B"), ("Users.BhUsername", "bh" + tag),
             ("dob_month", "1"), ("dob_day", "2"), ("dob_year", "1980"));
         Assert.Equal("\"true\"", b.Get("/Profile/CheckBhUserName?BhUsername=bh" + tag));
         Assert.NotEqual("\"true\"", b.Get("/Profile/CheckBhUserName?BhUsername=free" + tag));
@@ -219,6 +251,9 @@ public class ProfileTests
         var feed = b.Get("/Profile/Feed");
         Assert.Contains("Comet seen without a telescope", feed);
         Assert.DoesNotContain("Harbour city opens new bridge", feed);
+
+        Assert.DoesNotContain("value=\"4\" checked=\"checked\"", b.PostPage("/Profile/AccountSetting", ("category", "1")));
+        Assert.DoesNotContain("Comet seen without a telescope", b.Get("/Profile/Feed"));
     }
 
     [Fact]

@@ -10,18 +10,19 @@ public class SubmitTests
 {
     static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 };
 
-    /// <summary>Serves a page with a title, a description and an image on a free port of 127.0.0.1; returns its root URL.</summary>
+    /// <summary>Serves a page with a title, a description and an image at a relative address on a free port of the page host;
+    /// returns its root URL.</summary>
     static string Serve(string title)
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
+        var free = new TcpListener(IPAddress.Parse(Browser.PageHost), 0);
         free.Start();
-        var site = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
+        var site = $"http://{Browser.PageHost}:{((IPEndPoint)free.LocalEndpoint).Port}/";
         free.Stop();
         var http = new HttpListener();
         http.Prefixes.Add(site);
         http.Start();
         var html = Encoding.UTF8.GetBytes($"<html><head><title>{title}</title><meta name=\"description\" content=\"About {title}\">" +
-            $"</head><body><img src=\"{site}images/photo.jpg\" alt=\"\"></body></html>");
+            "</head><body><img src=\"/images/photo.jpg\" alt=\"\"></body></html>");
         Task.Run(() =>
         {
             while (true)
@@ -76,6 +77,18 @@ public class SubmitTests
         Assert.Contains(title, Feeds(browser, 6));
         Assert.Contains(title, Feeds(browser, 5, 3));
         Assert.DoesNotContain(title, Feeds(browser, 7));
+    }
+
+    [Fact]
+    public void StoriesSubmittedTogetherGetIdsOfTheirOwn()
+    {
+        var (browser, title, site) = Begin("Twin");
+        var other = new Browser();
+        other.Register();
+        var posts = new[] { browser, other }.Select(b => Task.Run(() => b.PostPage("/Submit/SubmitUrlPost",
+            ("Title", title + b.GetHashCode()), ("CategoryId", "1"), ("ImageURl", site + "images/photo.jpg")))).ToArray();
+        var ids = posts.Select(p => Regex.Match(p.Result, @"/Feed/(\d+)/").Groups[1].Value).ToArray();
+        Assert.NotEqual(ids[0], ids[1]);
     }
 
     [Fact]
