@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Web;
 using System.Web.Mvc;
 using WebMatrix.WebData;
@@ -120,6 +121,8 @@ namespace MVCMongo.Controllers
             Album model = new Album();
             if (repo1.Count > 0)
                 model = repo1[0];
+            if (model.UserId != userId)
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             album._id = model._id;
 
             album.UserId = userId;
@@ -279,6 +282,11 @@ namespace MVCMongo.Controllers
             var repo = new RepositoryBaseMongo("Photos");
 
             var photo = repo.GetAll<Photos>().ToList().FirstOrDefault(x => x.PhotoId == photoId);
+            if (photo == null)
+                return HttpNotFound();
+            var repo1 = new RepositoryBaseMongo("Album");
+            if (!repo1.GetAll<Album>().Any(x => x.AlbumId == photo.AlbumId && x.UserId == userId))
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             repo.Delete<Photos>(photo._id);
             return RedirectToAction(con, new { Id = photo.AlbumId });
         }

@@ -75,7 +75,13 @@ public class AlbumGroupTests
         Assert.Contains(name, page);
         Assert.Contains(dir + jpg, page);
         Assert.Contains(dir + png, page);
-        page = b.Get(WebUtility.HtmlDecode(Regex.Match(page, "/Album/PhotoDelete[^\"]+").Value));
+        var delete = WebUtility.HtmlDecode(Regex.Match(page, "/Album/PhotoDelete[^\"]+").Value);
+        // Only the album's owner deletes its photos.
+        var other = new Browser();
+        other.Register();
+        Assert.Equal(HttpStatusCode.Forbidden, Status(other, delete));
+        Assert.Contains(dir + jpg, b.Get("/Album/AlbumDetails/" + id));
+        page = b.Get(delete);
         Assert.Contains(name, page);
         Assert.DoesNotContain(jpg, page);
         Assert.Contains(dir + png, page);
@@ -95,7 +101,7 @@ public class AlbumGroupTests
     }
 
     [Fact]
-    public void AnAlbumSavedWithNoPhotoIsRenamedByAlbumEdit()
+    public void AnAlbumSavedWithNoPhotoIsRenamedByItsOwnersAlbumEditOnly()
     {
         var b = new Browser();
         b.Register();
@@ -103,6 +109,10 @@ public class AlbumGroupTests
         var page = b.PostPage("/Album/AlbumAdd", ("AlbumId", "0"), ("Name", name));
         var id = Regex.Match(page, $"AlbumDetails/(\\d+)\">{name}<").Groups[1].Value;
         Assert.Contains($"value=\"{name}\"", b.Get("/Album/AlbumEdit/" + id));
+        var other = new Browser();
+        other.Register();
+        Assert.Equal(HttpStatusCode.Forbidden, other.Post("/Album/AlbumEdit/" + id, ("AlbumId", id), ("Name", renamed)).StatusCode);
+        Assert.Contains($"AlbumDetails/{id}\">{name}<", b.Get("/Album/Album"));
 
         page = b.PostPage("/Album/AlbumEdit/" + id, ("AlbumId", id), ("Name", renamed));
         Assert.Contains($"AlbumDetails/{id}\">{renamed}<", page);
