@@ -9,6 +9,7 @@ using MVCMongo.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Web.Mvc;
 using WebMatrix.WebData;
 
@@ -140,7 +141,7 @@ namespace MVCMongo.Controllers
             }
             else
             {
-                return null;
+                return CreateGroup();
             }
         }
         public ActionResult EditGroup(int id)
@@ -179,7 +180,8 @@ namespace MVCMongo.Controllers
         {
             RepositoryBaseMongo groupMemberCollection = new RepositoryBaseMongo("GroupMember");
             GroupMember groupMemebr = groupMemberCollection.GetAll<GroupMember>().FirstOrDefault(x => x.GroupId == groupId && x.MemberID == userId);
-            groupMemberCollection.Delete<GroupMember>(groupMemebr);
+            if (groupMemebr != null)
+                groupMemberCollection.Delete<GroupMember>(groupMemebr);
             return RedirectToAction("Index", "Profile");
         }
 
@@ -191,6 +193,10 @@ namespace MVCMongo.Controllers
                 //update group info 
                 RepositoryBaseMongo groupCollection = new RepositoryBaseMongo("Group");
                 var groupid = groupCollection.GetAll<Group>().FirstOrDefault(x => x.GroupId == group.GroupId);
+                if (groupid == null)
+                    return HttpNotFound();
+                if (!UtilityService.IsGroupAdmin(group.GroupId))
+                    return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
                 groupid.Type = group.Type;
                 groupid.GroupName = group.GroupName;
                 groupCollection.InsertOrUpdate<Group>(groupid);
@@ -221,12 +227,14 @@ namespace MVCMongo.Controllers
             }
             else
             {
-                return null;
+                return EditGroup(group.GroupId);
             }
         }
 
         public ActionResult GroupDelete(int Id)
         {
+            if (!UtilityService.IsGroupAdmin(Id))
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             RepositoryBaseMongo groupCollection = new RepositoryBaseMongo("Group");
             var postListByName = groupCollection.GetAll<Group>().Where(f => f.GroupId == Id).ToList();
             var col = new Group();
@@ -234,6 +242,14 @@ namespace MVCMongo.Controllers
                 col = postListByName[0];
 
             groupCollection.Delete<Group>(col._id);
+
+            //delete its members
+            RepositoryBaseMongo groupMemberCollection = new RepositoryBaseMongo("GroupMember");
+            var groupMemebr = groupMemberCollection.GetAll<GroupMember>().Where(x => x.GroupId == Id).ToList();
+            foreach (var item in groupMemebr)
+            {
+                groupMemberCollection.Delete(item);
+            }
 
             return RedirectToAction("Index");
 

@@ -156,6 +156,9 @@ public class AlbumGroupTests
         Assert.DoesNotContain(bName, Members(a, id));
 
         var renamed = "Renamed " + Tag();
+        // Only the admin edits or deletes the group.
+        Assert.Equal(HttpStatusCode.Forbidden, b.Post("/Group/EditGroup/" + id, ("GroupId", id), ("GroupName", renamed), ("Type", "close")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, Status(b, "/Group/GroupDelete/" + id));
         Assert.Contains($"value=\"{bId}\" />", a.Get("/Group/EditGroup/" + id));
         var page = a.PostPage("/Group/EditGroup/" + id, ("GroupId", id), ("GroupName", renamed), ("Type", "close"), ("member", bId));
         Assert.Contains($"<h1>{renamed}</h1>", page);
@@ -166,6 +169,8 @@ public class AlbumGroupTests
         var deleted = a.Client.GetAsync("/Group/GroupDelete/" + id).Result;
         Assert.Equal("/Group", deleted.RequestMessage.RequestUri.AbsolutePath);
         Assert.DoesNotContain(renamed, deleted.Content.ReadAsStringAsync().Result);
+        // The deleted group's members go with it: the next group, which takes its id, has only its admin.
+        Assert.DoesNotContain(bName, Members(a, CreateGroup(a, "Group " + Tag())));
     }
 
     [Fact]
