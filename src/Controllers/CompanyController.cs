@@ -50,7 +50,7 @@ namespace MVCMongo.Controllers
                 return RedirectToAction("Company");
             }
             else
-                return null;
+                return CompanyAdd();
         }
     }
 }

@@ -178,6 +178,9 @@ public class AlbumGroupTests
     {
         var b = new Browser();
         var name = "Company " + Tag();
+        var form = b.PostPage("/Company/CompanyAdd", ("CompanyName", name), ("ProductServiceCategoryId", ""));
+        Assert.Contains($"value=\"{name}\"", form);
+        Assert.Contains("<li>The ProductServiceCategoryId field is required.</li>", form);
         Assert.Contains($"<li>{name}</li>", b.PostPage("/Company/CompanyAdd", ("CompanyName", name), ("ProductServiceCategoryId", "0")));
         Assert.Matches($"<option value=\"\\d+\">{name}</option>", b.Get("/Company/CompanyAdd"));
     }
