@@ -22,7 +22,7 @@ namespace MVCMongo.Controllers
 
             MVCMongo.ViewModel.FeedListViewModel fvm = new ViewModel.FeedListViewModel();
             fvm.FeedList = mongoFeed.GetAll<FeedPost>().Where(f => f.ImageURL1 != null).OrderByDescending(x => x.FeedPostId).Take(20).ToList();
-            fvm.UpComingFeedList=mongoFeed.GetAll<FeedPost>().OrderByDescending(x=>x.IsUpcoming).Take(20);
+            fvm.UpComingFeedList=mongoFeed.GetAll<FeedPost>().Where(x=>x.IsUpcoming).Take(20);
             return View(fvm);
         }
 
@@ -81,6 +81,8 @@ namespace MVCMongo.Controllers
         {
             RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
             var feedl = feedpost.GetAll<FeedPost>().Where(f => f.FeedPostId == id).ToList();
+            if (feedl.Count == 0)
+                return HttpNotFound();
             FeedPost fp = new FeedPost();
             if (feedl.Count > 0)
             {
@@ -249,7 +251,8 @@ namespace MVCMongo.Controllers
                 fl.FeedLikesId = commentid;
                 fl.isLiked = true;
                 fl.UserId = WebSecurity.CurrentUserId;
-                feedcomments.InsertOrUpdate(fl);
+                if (!feedcommentlst.Any(x => x.FeedPostId == fl.FeedPostId && x.UserId == fl.UserId))
+                    feedcomments.InsertOrUpdate(fl);
                 string feeds = MVCMongo.Services.UtilityService.GetFeedLikeCount(fl.FeedPostId);
                 
                 return Json(new {

@@ -61,11 +61,15 @@ public class NewsTests
     }
 
     [Fact]
-    public void FeedCommentCountsAView()
+    public void FeedCommentCountsAViewAndAnUnknownIdIsNotFound()
     {
         var browser = new Browser();
         var views = Views(browser, 5);
         Assert.Equal(views + 1, Views(browser, 5));
+
+        var posts = Feed(browser, "/Home/Hot").Length;
+        Assert.Equal(HttpStatusCode.NotFound, browser.Client.GetAsync("/Home/FeedComment/999999").Result.StatusCode);
+        Assert.Equal(posts, Feed(browser, "/Home/Hot").Length);
     }
 
     [Fact]
@@ -107,6 +111,8 @@ public class NewsTests
         browser.Register();
         var likes = int.Parse(FeedPost(browser, "/Home/Hot", 3).GetProperty("LikeCount").GetString().Split(' ')[0]);
 
+        Assert.Equal($"{{\"data1\":\"{likes + 1} people liked this.\",\"data2\":\"Unlike\"}}", browser.Get("/Home/FeedLike?feedId=3"));
+        // A second like of the same user counts once.
         Assert.Equal($"{{\"data1\":\"{likes + 1} people liked this.\",\"data2\":\"Unlike\"}}", browser.Get("/Home/FeedLike?feedId=3"));
         Assert.Equal("Unlike", FeedPost(browser, "/Home/Hot", 3).GetProperty("Like").GetString());
         Assert.Equal($"{{\"data1\":\"{likes} people liked this.\",\"data2\":\"Like\"}}", browser.Get("/Home/FeedUnlike?feedId=3"));
