@@ -47,11 +47,11 @@ namespace MVCMongo.Controllers
                 feedSourceDetail.Title = postViewModel.FeedSourceDetail.Title;
                 string directory = AppDomain.CurrentDomain.BaseDirectory + "Content\\UserProfile\\PostShareImage\\";
                 if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
-                string imagePath = AppDomain.CurrentDomain.BaseDirectory + "Content\\UserProfile\\PostShareImage\\" + UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
+                string imagePath = AppDomain.CurrentDomain.BaseDirectory + "Content\\UserProfile\\PostShareImage\\" + maxPostId + "_" + UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
                 bool isImageDownLoaded = UtilityService.DownloadImageFromUrl(postViewModel.FeedSourceDetail.ImageUrl, imagePath);
                 if (isImageDownLoaded)
                 {
-                    feedSourceDetail.ImageUrl = UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
+                    feedSourceDetail.ImageUrl = maxPostId + "_" + UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
                 }
                 feedSourceDetail.Embed = postViewModel.FeedSourceDetail.Embed;
                 repo.InsertOrUpdate(feedSourceDetail);
