@@ -75,7 +75,13 @@ public class AlbumGroupTests
         Assert.Contains(name, page);
         Assert.Contains(dir + jpg, page);
         Assert.Contains(dir + png, page);
-        page = b.Get(WebUtility.HtmlDecode(Regex.Match(page, "/Album/PhotoDelete[^\"]+").Value));
+        var delete = WebUtility.HtmlDecode(Regex.Match(page, "/Album/PhotoDelete[^\"]+").Value);
+        // Only the album's owner deletes its photos.
+        var other = new Browser();
+        other.Register();
+        Assert.Equal(HttpStatusCode.Forbidden, Status(other, delete));
+        Assert.Contains(dir + jpg, b.Get("/Album/AlbumDetails/" + id));
+        page = b.Get(delete);
         Assert.Contains(name, page);
         Assert.DoesNotContain(jpg, page);
         Assert.Contains(dir + png, page);
@@ -95,7 +101,7 @@ public class AlbumGroupTests
     }
 
     [Fact]
-    public void AnAlbumSavedWithNoPhotoIsRenamedByAlbumEdit()
+    public void AnAlbumSavedWithNoPhotoIsRenamedByItsOwnersAlbumEditOnly()
     {
         var b = new Browser();
         b.Register();
@@ -103,6 +109,10 @@ public class AlbumGroupTests
         var page = b.PostPage("/Album/AlbumAdd", ("AlbumId", "0"), ("Name", name));
         var id = Regex.Match(page, $"AlbumDetails/(\\d+)\">{name}<").Groups[1].Value;
         Assert.Contains($"value=\"{name}\"", b.Get("/Album/AlbumEdit/" + id));
+        var other = new Browser();
+        other.Register();
+        Assert.Equal(HttpStatusCode.Forbidden, other.Post("/Album/AlbumEdit/" + id, ("AlbumId", id), ("Name", renamed)).StatusCode);
+        Assert.Contains($"AlbumDetails/{id}\">{name}<", b.Get("/Album/Album"));
 
         page = b.PostPage("/Album/AlbumEdit/" + id, ("AlbumId", id), ("Name", renamed));
         Assert.Contains($"AlbumDetails/{id}\">{renamed}<", page);
@@ -146,6 +156,9 @@ public class AlbumGroupTests
         Assert.DoesNotContain(bName, Members(a, id));
 
         var renamed = "Renamed " + Tag();
+        // Only the admin edits or deletes the group.
+        Assert.Equal(HttpStatusCode.Forbidden, b.Post("/Group/EditGroup/" + id, ("GroupId", id), ("GroupName", renamed), ("Type", "close")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, Status(b, "/Group/GroupDelete/" + id));
         Assert.Contains($"value=\"{bId}\" />", a.Get("/Group/EditGroup/" + id));
         var page = a.PostPage("/Group/EditGroup/" + id, ("GroupId", id), ("GroupName", renamed), ("Type", "close"), ("member", bId));
         Assert.Contains($"<h1>{renamed}</h1>", page);
@@ -156,6 +169,8 @@ public class AlbumGroupTests
         var deleted = a.Client.GetAsync("/Group/GroupDelete/" + id).Result;
         Assert.Equal("/Group", deleted.RequestMessage.RequestUri.AbsolutePath);
         Assert.DoesNotContain(renamed, deleted.Content.ReadAsStringAsync().Result);
+        // The deleted group's members go with it: the next group, which takes its id, has only its admin.
+        Assert.DoesNotContain(bName, Members(a, CreateGroup(a, "Group " + Tag())));
     }
 
     [Fact]
@@ -163,6 +178,9 @@ public class AlbumGroupTests
     {
         var b = new Browser();
         var name = "Company " + Tag();
+        var form = b.PostPage("/Company/CompanyAdd", ("CompanyName", name), ("ProductServiceCategoryId", ""));
+        Assert.Contains($"value=\"{name}\"", form);
+        Assert.Contains("<li>The ProductServiceCategoryId field is required.</li>", form);
         Assert.Contains($"<li>{name}</li>", b.PostPage("/Company/CompanyAdd", ("CompanyName", name), ("ProductServiceCategoryId", "0")));
         Assert.Matches($"<option value=\"\\d+\">{name}</option>", b.Get("/Company/CompanyAdd"));
     }
