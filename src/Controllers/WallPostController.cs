@@ -50,11 +50,11 @@ namespace MVCMongo.Controllers
                 { //Create directory if not exist
                     System.IO.Directory.CreateDirectory(dstFullPath);
                 }
-                var saveLocationPath = String.Concat(AppDomain.CurrentDomain.BaseDirectory, @"Content\UserProfile\PostShareImage\", UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title), ".jpg");
+                var saveLocationPath = String.Concat(AppDomain.CurrentDomain.BaseDirectory, @"Content\UserProfile\PostShareImage\", maxPostId + "_", UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title), ".jpg");
                 var isSucceed = UtilityService.DownloadImageFromUrl(postViewModel.FeedSourceDetail.ImageUrl, saveLocationPath);
                 if(isSucceed)
                 {
-                    feedSourceDetail.ImageUrl = UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
+                    feedSourceDetail.ImageUrl = maxPostId + "_" + UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
                 }
                 feedSourceDetail.Embed = postViewModel.FeedSourceDetail.Embed;
                 sharedPostRespository.InsertOrUpdate(feedSourceDetail);
