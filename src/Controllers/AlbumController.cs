@@ -1,6 +1,7 @@
 using DataMongo;
 using DataMongo.Entities;
 using MVCMongo.Models;
+using MVCMongo.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -204,7 +205,7 @@ namespace MVCMongo.Controllers
                 extension = Path.GetExtension(file.FileName).ToLower();
                 caption = Path.GetFileNameWithoutExtension(file.FileName);
 
-                if (extension != ".jpg" && extension != ".png" && extension != ".jpeg")
+                if (!UtilityService.IsImageFile(file.FileName))
                 {
                     continue;
                 }

@@ -859,24 +859,24 @@ namespace MVCMongo.Controllers
                         if (titleNode.InnerText.Count() > 100)
                         {
                             title = titleNode.InnerText.Substring(0, 100);
-                            htmlCode.Append(HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(title)) + "</a>");
+                            htmlCode.Append(EncodePageText(title) + "</a>");
                         }
                         else
                         {
                             title = titleNode.InnerText;
-                            htmlCode.Append(HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(title)) + "</a>");
+                            htmlCode.Append(EncodePageText(title) + "</a>");
                         }
 
                         if (bodyNode != null)
                         {
                             if (bodyNode.InnerText.Count() > 200)
                             {
-                                htmlCode.Append("<p>" + HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(bodyNode.InnerText.Substring(0, 200))));
+                                htmlCode.Append("<p>" + EncodePageText(bodyNode.InnerText.Substring(0, 200)));
                                 htmlCode.Append("...");
                             }
                             else
                             {
-                                htmlCode.Append("<p>" + HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(bodyNode.InnerText)) + "</p>");
+                                htmlCode.Append("<p>" + EncodePageText(bodyNode.InnerText) + "</p>");
                             }
                         }
 
@@ -935,6 +935,14 @@ namespace MVCMongo.Controllers
                 Embed = data.Embed
 
             });
+        }
+
+        /// <summary>
+        /// A fetched page's text, which keeps the page's entities, encoded for the HTML of a share.
+        /// </summary>
+        private static string EncodePageText(string text)
+        {
+            return HttpUtility.HtmlEncode(HttpUtility.HtmlDecode(text));
         }
 
         public string RenderPartialViewToString(string viewName, object model)
