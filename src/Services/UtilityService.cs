@@ -30,22 +30,22 @@ namespace MVCMongo.Services
             {
                 if (matches.Count > 0)
                 {
-                    string kk, kk1;
+                    string src, imageUrl;
                     foreach (Match match in matches)
                     {
 
-                        kk = match.Groups[1].Value;
-                        kk1 = new Uri(new Uri(stringUrl), kk).ToString().ToLower();
-                        if ((kk1.Contains("/media/") || kk1.Contains("/assets/img/") ||
-                            kk1.Contains("/assets/images/") ||
-                            kk1.Contains("/assets/") ||
-                            kk1.Contains("/images/article/") ||
-                            kk1.Contains("/images/") ||
-                            kk1.Contains("/files/")) && !kk1.Contains("/ads/") &&
-                            !kk1.Contains(".png") && (kk1.Contains(".jpg") || kk1.Contains(".jpeg")) && !kk1.Contains(".gif")
-                            && !kk1.Contains("height") && !kk1.Contains("width"))
+                        src = match.Groups[1].Value;
+                        imageUrl = new Uri(new Uri(stringUrl), src).ToString().ToLower();
+                        if ((imageUrl.Contains("/media/") || imageUrl.Contains("/assets/img/") ||
+                            imageUrl.Contains("/assets/images/") ||
+                            imageUrl.Contains("/assets/") ||
+                            imageUrl.Contains("/images/article/") ||
+                            imageUrl.Contains("/images/") ||
+                            imageUrl.Contains("/files/")) && !imageUrl.Contains("/ads/") &&
+                            !imageUrl.Contains(".png") && (imageUrl.Contains(".jpg") || imageUrl.Contains(".jpeg")) && !imageUrl.Contains(".gif")
+                            && !imageUrl.Contains("height") && !imageUrl.Contains("width"))
                         {
-                            return kk1;
+                            return imageUrl;
                         }
                     }
                 }
@@ -75,7 +75,7 @@ namespace MVCMongo.Services
 
             var feedurl = ConfigurationManager.AppSettings["ShareLinkUrl"].ToString() + "/Feed/" + feedpost.FeedPostId + "/" + feedpost.Title.Replace("'", "`");
             var fblink = "javascript:popup_share('http://www.facebook.com/sharer.php?u=" + feedurl + "&t=Share',800,320)";
-            return fblink.ToString();
+            return fblink;
         }
         public static string GettwitterShareLink(int feedpostId)
         {
@@ -86,7 +86,7 @@ namespace MVCMongo.Services
                 feedpost = feedpostlist[0];
             var feedurl = ConfigurationManager.AppSettings["ShareLinkUrl"].ToString() + "/Feed/" + feedpost.FeedPostId + "/" + feedpost.Title.Replace("'", "`");
             var tweetlink = "javascript:popup_share('http://twitter.com/home?status=" + feedurl + "',800,320)";
-            return tweetlink.ToString();
+            return tweetlink;
         }
         public static string RemoveSpecialCharacters(string str)
         {
@@ -250,11 +250,10 @@ namespace MVCMongo.Services
         {
             string CurrentUserFullName = "";
             RepositoryBaseMongo repo = new RepositoryBaseMongo("Users");
-            var user = repo.GetAll<Users>();
-            var user1 = user.FirstOrDefault(u => u.UserId == WebSecurity.CurrentUserId);
-            if (user1 != null)
+            var user = repo.GetAll<Users>().FirstOrDefault(u => u.UserId == WebSecurity.CurrentUserId);
+            if (user != null)
             {
-                CurrentUserFullName = user1.FirstName + " " + user1.LastName;
+                CurrentUserFullName = user.FirstName + " " + user.LastName;
             }
             return CurrentUserFullName;
         }
@@ -262,11 +261,10 @@ namespace MVCMongo.Services
         {
             string CurrentUserFullName = "";
             RepositoryBaseMongo repo = new RepositoryBaseMongo("Users");
-            var user = repo.GetAll<Users>();
-            var user1 = user.FirstOrDefault(u => u.UserId == userId);
-            if (user1 != null)
+            var user = repo.GetAll<Users>().FirstOrDefault(u => u.UserId == userId);
+            if (user != null)
             {
-                CurrentUserFullName = user1.FirstName + " " + user1.LastName;
+                CurrentUserFullName = user.FirstName + " " + user.LastName;
             }
             return CurrentUserFullName;
         }
@@ -274,11 +272,10 @@ namespace MVCMongo.Services
         {
             string CurrentUserImage = "";
             RepositoryBaseMongo repo = new RepositoryBaseMongo("Users");
-            var user = repo.GetAll<Users>();
-            var user1 = user.FirstOrDefault(u => u.UserId == WebSecurity.CurrentUserId);
-            if (user1 != null)
+            var user = repo.GetAll<Users>().FirstOrDefault(u => u.UserId == WebSecurity.CurrentUserId);
+            if (user != null)
             {
-                CurrentUserImage = user1.ImageUrl;
+                CurrentUserImage = user.ImageUrl;
             }
             return CurrentUserImage;
         }
@@ -286,11 +283,10 @@ namespace MVCMongo.Services
         {
             string CurrentUserImage = "";
             RepositoryBaseMongo repo = new RepositoryBaseMongo("Users");
-            var user = repo.GetAll<Users>();
-            var user1 = user.FirstOrDefault(u => u.UserId == userId);
-            if (user1 != null)
+            var user = repo.GetAll<Users>().FirstOrDefault(u => u.UserId == userId);
+            if (user != null)
             {
-                CurrentUserImage = user1.ImageUrl;
+                CurrentUserImage = user.ImageUrl;
             }
             return CurrentUserImage;
         }
@@ -334,9 +330,9 @@ namespace MVCMongo.Services
         {
             var userId = WebSecurity.CurrentUserId;
             RepositoryBaseMongo repo = new RepositoryBaseMongo("FriendList");
-            var cands = repo.GetAll<FriendList>().Where(x => x.MyId == userId).Select(x => x.FriendId);
-            var caces = repo.GetAll<FriendList>().Where(x => x.FriendId == userId).Select(x => x.MyId);
-            return cands.Union(caces).ToList();
+            var acceptedByMe = repo.GetAll<FriendList>().Where(x => x.MyId == userId).Select(x => x.FriendId);
+            var acceptedMe = repo.GetAll<FriendList>().Where(x => x.FriendId == userId).Select(x => x.MyId);
+            return acceptedByMe.Union(acceptedMe).ToList();
         }
         public static string GetCategoryNameById(int id)
         {
@@ -350,17 +346,17 @@ namespace MVCMongo.Services
         public static List<int> GetFriendList(int userId)
         {
             RepositoryBaseMongo repo = new RepositoryBaseMongo("FriendList");
-            var cands = repo.GetAll<FriendList>().Where(x => x.MyId == userId).Select(x => x.FriendId);
-            var caces = repo.GetAll<FriendList>().Where(x => x.FriendId == userId).Select(x => x.MyId);
-            return cands.Union(caces).ToList();
+            var acceptedByMe = repo.GetAll<FriendList>().Where(x => x.MyId == userId).Select(x => x.FriendId);
+            var acceptedMe = repo.GetAll<FriendList>().Where(x => x.FriendId == userId).Select(x => x.MyId);
+            return acceptedByMe.Union(acceptedMe).ToList();
         }
         public static List<string> GetFriendListForImage()
         {
             var userId = WebSecurity.CurrentUserId;
             RepositoryBaseMongo repo = new RepositoryBaseMongo("FriendList");
-            var cands = repo.GetAll<FriendList>().Where(x => x.MyId == userId).Select(x => x.FriendId + "_" + GetCurrentUserImage(x.FriendId));
-            var caces = repo.GetAll<FriendList>().Where(x => x.FriendId == userId).Select(x => x.MyId + "_" + GetCurrentUserImage(x.MyId));
-            return cands.Union(caces).ToList();
+            var acceptedByMe = repo.GetAll<FriendList>().Where(x => x.MyId == userId).Select(x => x.FriendId + "_" + GetCurrentUserImage(x.FriendId));
+            var acceptedMe = repo.GetAll<FriendList>().Where(x => x.FriendId == userId).Select(x => x.MyId + "_" + GetCurrentUserImage(x.MyId));
+            return acceptedByMe.Union(acceptedMe).ToList();
         }
         public static bool IsGroupAdmin(int groupId)
         {
@@ -385,9 +381,9 @@ namespace MVCMongo.Services
             if (Userlist.Any()) { 
             var currentUserid = WebSecurity.CurrentUserId;
             RepositoryBaseMongo repo = new RepositoryBaseMongo("FriendList");
-            var cands = repo.GetAll<FriendList>().Where(x => x.MyId == currentUserid).Select(x => x.FriendId);
-            var caces = repo.GetAll<FriendList>().Where(x => x.FriendId == currentUserid).Select(x => x.MyId);
-            var idlist = cands.Union(caces).ToList();
+            var acceptedByMe = repo.GetAll<FriendList>().Where(x => x.MyId == currentUserid).Select(x => x.FriendId);
+            var acceptedMe = repo.GetAll<FriendList>().Where(x => x.FriendId == currentUserid).Select(x => x.MyId);
+            var idlist = acceptedByMe.Union(acceptedMe).ToList();
             var usernames = new List<string>();
             foreach (var userId in idlist)
             {
