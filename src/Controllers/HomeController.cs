@@ -102,7 +102,7 @@ namespace MVCMongo.Controllers
             RepositoryBaseMongo feedcomment = new RepositoryBaseMongo("FeedComment");
             MVCMongo.ViewModel.FeedCommentViewModel fc = new ViewModel.FeedCommentViewModel();
             fc.ParentComments=feedcomment.GetAll<FeedComment>().Where(f=>f.FeedId==feedid && f.ReplyCommentId==0).ToList();
-            fc.ChildcomComments=feedcomment.GetAll<FeedComment>().Where(f=>f.FeedId==feedid && f.ReplyCommentId!=0).ToList();
+            fc.ChildComments=feedcomment.GetAll<FeedComment>().Where(f=>f.FeedId==feedid && f.ReplyCommentId!=0).ToList();
             return PartialView(fc);
         }
 
@@ -188,14 +188,14 @@ namespace MVCMongo.Controllers
         {
             RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
             var feedl = feedpost.GetAll<FeedPost>().Where(f => f.SourceId == id).ToList();
-            RepositoryBaseMongo source1 = new RepositoryBaseMongo("Source");
-            var source2 = source1.GetAll<Source>().Where(f => f.SourceId == id).ToList();
-            Source fp = new Source();
-                if (source2.Count > 0)
+            RepositoryBaseMongo sources = new RepositoryBaseMongo("Source");
+            var sourceList = sources.GetAll<Source>().Where(f => f.SourceId == id).ToList();
+            Source feedSource = new Source();
+                if (sourceList.Count > 0)
                 {
-                    fp = source2[0];
+                    feedSource = sourceList[0];
                 }
-                ViewBag.SourceName = fp.ShortDescription;
+                ViewBag.SourceName = feedSource.ShortDescription;
             return View(feedl);
         }
 
@@ -210,14 +210,14 @@ namespace MVCMongo.Controllers
         {
             RepositoryBaseMongo feedpost = new RepositoryBaseMongo("FeedPost");
             var feedl = feedpost.GetAll<FeedPost>().Where(f => f.CategoryId== id).ToList();
-            RepositoryBaseMongo category = new RepositoryBaseMongo("Category");
-            var category1 = category.GetAll<Category>().Where(f => f.CategoryId == id).ToList();
-            Category fp = new Category();
-            if (category1.Count > 0)
+            RepositoryBaseMongo categories = new RepositoryBaseMongo("Category");
+            var categoryList = categories.GetAll<Category>().Where(f => f.CategoryId == id).ToList();
+            Category category = new Category();
+            if (categoryList.Count > 0)
             {
-                fp = category1[0];
+                category = categoryList[0];
             }
-            ViewBag.SourceName = fp.ShortDescription;
+            ViewBag.SourceName = category.ShortDescription;
             return View(feedl);
         }
 
@@ -240,23 +240,23 @@ namespace MVCMongo.Controllers
         {
             if (Request.IsAuthenticated)
             {
-                RepositoryBaseMongo feedcomments = new RepositoryBaseMongo("FeedLikes");
-                List<FeedLikes> feedcommentlst = feedcomments.GetAll<FeedLikes>().ToList();
-                int commentid = 0;
-                if (feedcommentlst.Any())
-                    commentid = feedcommentlst.Max(x => x.FeedLikesId);
-                commentid++;
+                RepositoryBaseMongo feedlikes = new RepositoryBaseMongo("FeedLikes");
+                List<FeedLikes> feedlikelst = feedlikes.GetAll<FeedLikes>().ToList();
+                int likeid = 0;
+                if (feedlikelst.Any())
+                    likeid = feedlikelst.Max(x => x.FeedLikesId);
+                likeid++;
                 FeedLikes fl = new FeedLikes();
                 fl.FeedPostId = feedId;
-                fl.FeedLikesId = commentid;
+                fl.FeedLikesId = likeid;
                 fl.isLiked = true;
                 fl.UserId = WebSecurity.CurrentUserId;
-                if (!feedcommentlst.Any(x => x.FeedPostId == fl.FeedPostId && x.UserId == fl.UserId))
-                    feedcomments.InsertOrUpdate(fl);
-                string feeds = MVCMongo.Services.UtilityService.GetFeedLikeCount(fl.FeedPostId);
+                if (!feedlikelst.Any(x => x.FeedPostId == fl.FeedPostId && x.UserId == fl.UserId))
+                    feedlikes.InsertOrUpdate(fl);
+                string likeCount = MVCMongo.Services.UtilityService.GetFeedLikeCount(fl.FeedPostId);
                 
                 return Json(new {
-                    data1 = feeds,
+                    data1 = likeCount,
                     data2 = "Unlike"
                 }, JsonRequestBehavior.AllowGet);
             }
@@ -271,15 +271,15 @@ namespace MVCMongo.Controllers
         public JsonResult FeedUnlike(int feedId)
         {
             RepositoryBaseMongo feedlikes = new RepositoryBaseMongo("FeedLikes");
-            var feedl = feedlikes.GetAll<FeedLikes>().FirstOrDefault(x => x.FeedPostId == feedId && x.UserId == _userId);
+            var feedlike = feedlikes.GetAll<FeedLikes>().FirstOrDefault(x => x.FeedPostId == feedId && x.UserId == _userId);
 
-            if (feedl != null)
-                feedlikes.Delete<FeedLikes>(feedl._id);
+            if (feedlike != null)
+                feedlikes.Delete<FeedLikes>(feedlike._id);
            
-            string feeds = MVCMongo.Services.UtilityService.GetFeedLikeCount(feedId);
+            string likeCount = MVCMongo.Services.UtilityService.GetFeedLikeCount(feedId);
             return Json(new
                 {
-                    data1 = feeds,
+                    data1 = likeCount,
                     data2 = "Like"
                 }, JsonRequestBehavior.AllowGet);
         }

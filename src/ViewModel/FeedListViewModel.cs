@@ -9,7 +9,7 @@ namespace MVCMongo.ViewModel
     public class FeedCommentViewModel
     {
         public IEnumerable<FeedComment> ParentComments { get; set; }
-        public IEnumerable<FeedComment> ChildcomComments { get; set; }
+        public IEnumerable<FeedComment> ChildComments { get; set; }
     }
 
     /// <summary>
