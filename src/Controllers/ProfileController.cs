@@ -119,9 +119,9 @@ namespace MVCMongo.Controllers
          
             if (friendLists.Any())
             {
-                var frendId = friendLists.Select(x => x.FriendId).ToList();
-                var myId = friendLists.Select(x => x.MyId).ToList();
-                users = users.Where(x => !frendId.Contains(x.UserId) && !myId.Contains(x.UserId));
+                var friendIds = friendLists.Select(x => x.FriendId).ToList();
+                var myIds = friendLists.Select(x => x.MyId).ToList();
+                users = users.Where(x => !friendIds.Contains(x.UserId) && !myIds.Contains(x.UserId));
 
             }
 
@@ -151,20 +151,20 @@ namespace MVCMongo.Controllers
 
         public ActionResult Notification()
         {
-            var _repository = UtilityService.FriendRequestList(userId);
-            return PartialView("_partialNotification", _repository);
+            var friendRequests = UtilityService.FriendRequestList(userId);
+            return PartialView("_partialNotification", friendRequests);
         }
 
         public ActionResult NotificationOff(int friendRId, string type)
         {
 
             RepositoryBaseMongo friendRequestRepository = new RepositoryBaseMongo("FriendRequest");
-            var friendRequest = friendRequestRepository.GetAll<FriendRequest>().Where(f => f.FriendRequestId == friendRId && f.ReceiverId == userId).ToList();
-            if (friendRequest.Any())
+            var friendRequests = friendRequestRepository.GetAll<FriendRequest>().Where(f => f.FriendRequestId == friendRId && f.ReceiverId == userId).ToList();
+            if (friendRequests.Any())
             {
-                var repository = friendRequest.FirstOrDefault();
-                repository.IsRead = true;
-                friendRequestRepository.InsertOrUpdate(repository);
+                var friendRequest = friendRequests.FirstOrDefault();
+                friendRequest.IsRead = true;
+                friendRequestRepository.InsertOrUpdate(friendRequest);
 
                 if (type == "c")
                 {
@@ -178,7 +178,7 @@ namespace MVCMongo.Controllers
                     FriendList model = new FriendList();
                     model.FriendListId = friendListId;
                     model.MyId = userId;
-                    model.FriendId = repository.SenderId;
+                    model.FriendId = friendRequest.SenderId;
                     model.AccpetDate = DateTime.UtcNow;
                     friendListRepository.InsertOrUpdate(model);
                 }
@@ -187,15 +187,15 @@ namespace MVCMongo.Controllers
                 {
                     //Friend Request not Accept
                     RepositoryBaseMongo unFriendListRepository = new RepositoryBaseMongo("UnFriendList");
-                    var unfriendListIsAccpet = unFriendListRepository.GetAll<UnFriendList>().ToList();
+                    var unfriendList = unFriendListRepository.GetAll<UnFriendList>().ToList();
                     int unFriendListId = 0;
-                    if (unfriendListIsAccpet.Any())
-                        unFriendListId = unfriendListIsAccpet.Max(x => x.UnFriendListId);
+                    if (unfriendList.Any())
+                        unFriendListId = unfriendList.Max(x => x.UnFriendListId);
                     unFriendListId++;
                     UnFriendList model = new UnFriendList();
                     model.UnFriendListId = unFriendListId;
                     model.MyId = userId;
-                    model.FriendId = repository.SenderId;
+                    model.FriendId = friendRequest.SenderId;
                     model.UnAccpetDate = DateTime.UtcNow;
                     unFriendListRepository.InsertOrUpdate(model);
                 }
@@ -223,7 +223,7 @@ namespace MVCMongo.Controllers
             if (status.Any())
                 statusId = status.Max(x => x.StatusId);
             statusId++;
-            Status repo = new Status
+            Status newStatus = new Status
             {
                 CreatedDate = DateTime.UtcNow,
                 StatusId = statusId,
@@ -231,7 +231,7 @@ namespace MVCMongo.Controllers
                 UserId = userId
             };
 
-            repository.InsertOrUpdate(repo);
+            repository.InsertOrUpdate(newStatus);
 
             return RedirectToAction("Index");
         }
@@ -251,9 +251,9 @@ namespace MVCMongo.Controllers
             
             if (friendLists.Any())
             {
-                var frendId = friendLists.Select(x => x.FriendId).ToList();
-                var myId = friendLists.Select(x => x.MyId).ToList();
-                users = users.Where(x => !frendId.Contains(x.UserId) && !myId.Contains(x.UserId));
+                var friendIds = friendLists.Select(x => x.FriendId).ToList();
+                var myIds = friendLists.Select(x => x.MyId).ToList();
+                users = users.Where(x => !friendIds.Contains(x.UserId) && !myIds.Contains(x.UserId));
 
             }
 
@@ -288,20 +288,20 @@ namespace MVCMongo.Controllers
             }
             else
             {
-                var repBody = repository.GetAll<UserAcademyInfo>().FirstOrDefault(x => x.UserAcademyInfoId == model.UserAcademyInfoId && x.UserId == userId);
+                var existing = repository.GetAll<UserAcademyInfo>().FirstOrDefault(x => x.UserAcademyInfoId == model.UserAcademyInfoId && x.UserId == userId);
 
-                repBody.ScCountryId = model.ScCountryId;
-                repBody.ScState = model.ScState;
-                repBody.ScCity = model.ScCity;
-                repBody.ScType = model.ScType;
-                repBody.ScStartDate = model.ScStartDate;
-                repBody.ScEndDate = model.ScEndDate;
-                repBody.ScDegreeId = model.ScDegreeId;
-                repBody.Description = model.Description;
-                repBody.ScName = model.ScName;
-                repBody.Status = model.Status;
+                existing.ScCountryId = model.ScCountryId;
+                existing.ScState = model.ScState;
+                existing.ScCity = model.ScCity;
+                existing.ScType = model.ScType;
+                existing.ScStartDate = model.ScStartDate;
+                existing.ScEndDate = model.ScEndDate;
+                existing.ScDegreeId = model.ScDegreeId;
+                existing.Description = model.Description;
+                existing.ScName = model.ScName;
+                existing.Status = model.Status;
 
-                repository.InsertOrUpdate(repBody);
+                repository.InsertOrUpdate(existing);
 
             }
 
@@ -328,12 +328,12 @@ namespace MVCMongo.Controllers
             else
             {
                 //Update
-                var repBody = repository.GetAll<UserSkill>().FirstOrDefault(x => x.UserSkillId == model.UserSkillId && x.UserId == userId);
+                var existing = repository.GetAll<UserSkill>().FirstOrDefault(x => x.UserSkillId == model.UserSkillId && x.UserId == userId);
 
-                repBody.Title = model.Title;
-                repBody.Description = model.Description;
+                existing.Title = model.Title;
+                existing.Description = model.Description;
                 model.UserId = userId;
-                repository.InsertOrUpdate(repBody);
+                repository.InsertOrUpdate(existing);
 
             }
 
@@ -372,12 +372,12 @@ namespace MVCMongo.Controllers
             else
             {
                 //Update
-                var repBody = repository.GetAll<UserPortfolio>().FirstOrDefault(x => x.UserPortfolioId == model.UserPortfolioId && x.UserId == userId);
+                var existing = repository.GetAll<UserPortfolio>().FirstOrDefault(x => x.UserPortfolioId == model.UserPortfolioId && x.UserId == userId);
 
-                repBody.Title = model.Title;
-                repBody.Description = model.Description;
-                repBody.ImageURl = model.ImageURl;
-                repository.InsertOrUpdate(repBody);
+                existing.Title = model.Title;
+                existing.Description = model.Description;
+                existing.ImageURl = model.ImageURl;
+                repository.InsertOrUpdate(existing);
 
             }
             return RedirectToAction("UserProfileEdit");
@@ -403,14 +403,14 @@ namespace MVCMongo.Controllers
             else
             {
                 //Update
-                var repBody = repository.GetAll<UserCompanyInfo>().FirstOrDefault(x => x.UserCompanyInfoId == model.UserCompanyInfoId && x.UserId == userId);
-                repBody.CompanyDivision = model.CompanyDivision;
-                repBody.CompanyStartDate = model.CompanyStartDate;
-                repBody.CompanyEndDate = model.CompanyEndDate;
-                repBody.CompanyName = model.CompanyName;
-                repBody.Description = model.Description;
+                var existing = repository.GetAll<UserCompanyInfo>().FirstOrDefault(x => x.UserCompanyInfoId == model.UserCompanyInfoId && x.UserId == userId);
+                existing.CompanyDivision = model.CompanyDivision;
+                existing.CompanyStartDate = model.CompanyStartDate;
+                existing.CompanyEndDate = model.CompanyEndDate;
+                existing.CompanyName = model.CompanyName;
+                existing.Description = model.Description;
                 model.UserId = userId;
-                repository.InsertOrUpdate(repBody);
+                repository.InsertOrUpdate(existing);
 
             }
             return RedirectToAction("UserProfileEdit");
@@ -493,9 +493,9 @@ namespace MVCMongo.Controllers
 
             RepositoryBaseMongo repository = new RepositoryBaseMongo("UserDetails");
             
-            RepositoryBaseMongo repository1 = new RepositoryBaseMongo("UserSocialSetting");
+            RepositoryBaseMongo socialSettingRepository = new RepositoryBaseMongo("UserSocialSetting");
             
-            RepositoryBaseMongo repository4 = new RepositoryBaseMongo("UserTvHabit");
+            RepositoryBaseMongo tvHabitRepository = new RepositoryBaseMongo("UserTvHabit");
 
 
             var user = repository.GetAll<UserDetails>().FirstOrDefault(x => x.UserId == userId);
@@ -515,14 +515,14 @@ namespace MVCMongo.Controllers
 
 
 
-                var userSocialSettingIdForDelete = repository1.GetAll<UserSocialSetting>()
+                var userSocialSettingIdForDelete = socialSettingRepository.GetAll<UserSocialSetting>()
                     .Where(x => x.UserDetailsId == user.UserDetailsId).Select(x=>x._id);
 
                 if (userSocialSettingIdForDelete.Any())
                 {
                     foreach (var id in userSocialSettingIdForDelete)
                     {
-                        repository1.Delete<UserSocialSetting>(id);
+                        socialSettingRepository.Delete<UserSocialSetting>(id);
                     }
                 }
               
@@ -535,22 +535,22 @@ namespace MVCMongo.Controllers
                             SocialSettingId = setting,
                             UserDetailsId = user.UserDetailsId
                         };
-                       repository1.InsertOrUpdate(_userSocialsetting);
+                       socialSettingRepository.InsertOrUpdate(_userSocialsetting);
                     }
                 }
              
 
 
-                var satHbt = repository4.GetAll<UserTvHabit>()
+                var tvHabitIdsForDelete = tvHabitRepository.GetAll<UserTvHabit>()
                    .Where(x => x.UserDetailsId == user.UserDetailsId).Select(x => x._id);
 
 
-                if (satHbt.Any())
+                if (tvHabitIdsForDelete.Any())
                 {
 
-                    foreach (var tv in satHbt)
+                    foreach (var tv in tvHabitIdsForDelete)
                     {
-                        repository4.Delete<UserTvHabit>(tv);
+                        tvHabitRepository.Delete<UserTvHabit>(tv);
                     }
                 }
 
@@ -565,7 +565,7 @@ namespace MVCMongo.Controllers
                             IvHabitId = tv,
                             UserDetailsId = user.UserDetailsId
                         }; 
-                        repository4.InsertOrUpdate(_tvHabit);
+                        tvHabitRepository.InsertOrUpdate(_tvHabit);
                     }
                 }
              
@@ -604,7 +604,7 @@ namespace MVCMongo.Controllers
                             UserDetailsId = userDetailsId
                         };
                        
-                        repository1.InsertOrUpdate(_userSocialsetting);
+                        socialSettingRepository.InsertOrUpdate(_userSocialsetting);
                     }
                 }
 
@@ -618,7 +618,7 @@ namespace MVCMongo.Controllers
                             UserDetailsId = userDetailsId
                         };
                         
-                        repository4.InsertOrUpdate(_tvHabit);
+                        tvHabitRepository.InsertOrUpdate(_tvHabit);
                     }
                 }
                 repository.InsertOrUpdate(user);
@@ -890,12 +890,12 @@ namespace MVCMongo.Controllers
 
                         var index = url.IndexOf("?v=");
 
-                        if ((index != -1))
+                        if (index != -1)
                         {
-                            var v_url = url.Substring(url.IndexOf("?v=") + 3);
-                            var x = v_url.IndexOf("?");
-                            v_url = v_url.Substring(0, x == -1 ? v_url.Length : x);
-                            data.ImageUrl = "https://img.youtube.com/vi/" + v_url + "/default.jpg";
+                            var videoId = url.Substring(index + 3);
+                            var queryStart = videoId.IndexOf("?");
+                            videoId = videoId.Substring(0, queryStart == -1 ? videoId.Length : queryStart);
+                            data.ImageUrl = "https://img.youtube.com/vi/" + videoId + "/default.jpg";
                             data.Embed = url.Replace("watch?v=", "embed/");
                         }
 
@@ -1095,7 +1095,7 @@ namespace MVCMongo.Controllers
         public ActionResult AccountSetting(List<int> category)
         {
             RepositoryBaseMongo repository = new RepositoryBaseMongo("Category");
-            var _category = repository.GetAll<Category>().ToList();
+            var categories = repository.GetAll<Category>().ToList();
 
            
 
@@ -1129,7 +1129,7 @@ namespace MVCMongo.Controllers
 
             ViewBag.Selected = selectedItem;
             //Category List
-            ViewBag.CategoryList = new SelectList(_category, "CategoryId", "ShortDescription");
+            ViewBag.CategoryList = new SelectList(categories, "CategoryId", "ShortDescription");
 
             return View();
         }
