@@ -98,8 +98,8 @@ namespace MVCMongo.Controllers
         public ActionResult MemberList(int groupId)
         {
             RepositoryBaseMongo groupMemberCollection = new RepositoryBaseMongo("GroupMember");
-            List<GroupMember> groupMemebr = groupMemberCollection.GetAll<GroupMember>().Where(x => x.GroupId == groupId).ToList();
-            return PartialView(groupMemebr);
+            List<GroupMember> groupMembers = groupMemberCollection.GetAll<GroupMember>().Where(x => x.GroupId == groupId).ToList();
+            return PartialView(groupMembers);
         }
 
         public ActionResult CreateGroup()
@@ -129,8 +129,8 @@ namespace MVCMongo.Controllers
 
                 //save in groupmemebre
                 RepositoryBaseMongo groupMemberCollection = new RepositoryBaseMongo("GroupMember");
-                var groupMember1 = new GroupMember { GroupId = newGroupId, IsAdmin = true, MemberID = userId, JoinDate = DateTime.UtcNow };
-                groupMemberCollection.InsertOrUpdate<GroupMember>(groupMember1);
+                var adminMember = new GroupMember { GroupId = newGroupId, IsAdmin = true, MemberID = userId, JoinDate = DateTime.UtcNow };
+                groupMemberCollection.InsertOrUpdate<GroupMember>(adminMember);
                 if (member != null && member.Any())
                 {
                     foreach (var item in member)
@@ -168,7 +168,7 @@ namespace MVCMongo.Controllers
             {
 
                 RepositoryBaseMongo groupMemberCollection = new RepositoryBaseMongo("GroupMember");
-                GroupMember groupMember = new GroupMember { GroupId = GroupId, MemberID = Convert.ToInt32(member), JoinDate = DateTime.UtcNow };
+                GroupMember groupMember = new GroupMember { GroupId = GroupId, MemberID = member.Value, JoinDate = DateTime.UtcNow };
                 groupMemberCollection.InsertOrUpdate<GroupMember>(groupMember);
                 return RedirectToAction("Group", new { groupId = GroupId });
 
@@ -182,9 +182,9 @@ namespace MVCMongo.Controllers
         public ActionResult RemoveGroup(int groupId)
         {
             RepositoryBaseMongo groupMemberCollection = new RepositoryBaseMongo("GroupMember");
-            GroupMember groupMemebr = groupMemberCollection.GetAll<GroupMember>().FirstOrDefault(x => x.GroupId == groupId && x.MemberID == userId);
-            if (groupMemebr != null)
-                groupMemberCollection.Delete<GroupMember>(groupMemebr);
+            GroupMember groupMember = groupMemberCollection.GetAll<GroupMember>().FirstOrDefault(x => x.GroupId == groupId && x.MemberID == userId);
+            if (groupMember != null)
+                groupMemberCollection.Delete<GroupMember>(groupMember);
             return RedirectToAction("Index", "Profile");
         }
 
@@ -195,22 +195,22 @@ namespace MVCMongo.Controllers
             {
                 //update group info 
                 RepositoryBaseMongo groupCollection = new RepositoryBaseMongo("Group");
-                var groupid = groupCollection.GetAll<Group>().FirstOrDefault(x => x.GroupId == group.GroupId);
-                if (groupid == null)
+                var savedGroup = groupCollection.GetAll<Group>().FirstOrDefault(x => x.GroupId == group.GroupId);
+                if (savedGroup == null)
                     return HttpNotFound();
                 if (!UtilityService.IsGroupAdmin(group.GroupId))
                     return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
-                groupid.Type = group.Type;
-                groupid.GroupName = group.GroupName;
-                groupCollection.InsertOrUpdate<Group>(groupid);
+                savedGroup.Type = group.Type;
+                savedGroup.GroupName = group.GroupName;
+                groupCollection.InsertOrUpdate<Group>(savedGroup);
 
                 //update group member
                 RepositoryBaseMongo groupMemberCollection = new RepositoryBaseMongo("GroupMember");
-                var groupMemebr = groupMemberCollection.GetAll<GroupMember>().Where(x => x.GroupId == group.GroupId && x.MemberID != userId).ToList();
+                var groupMembers = groupMemberCollection.GetAll<GroupMember>().Where(x => x.GroupId == group.GroupId && x.MemberID != userId).ToList();
                 //delete all except admin
-                if (groupMemebr.Any())
+                if (groupMembers.Any())
                 {
-                    foreach (var item in groupMemebr)
+                    foreach (var item in groupMembers)
                     {
                         groupMemberCollection.Delete(item);
                     }
@@ -239,17 +239,17 @@ namespace MVCMongo.Controllers
             if (!UtilityService.IsGroupAdmin(Id))
                 return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             RepositoryBaseMongo groupCollection = new RepositoryBaseMongo("Group");
-            var postListByName = groupCollection.GetAll<Group>().Where(f => f.GroupId == Id).ToList();
-            var col = new Group();
-            if (postListByName.Count > 0)
-                col = postListByName[0];
+            var groupList = groupCollection.GetAll<Group>().Where(f => f.GroupId == Id).ToList();
+            var group = new Group();
+            if (groupList.Count > 0)
+                group = groupList[0];
 
-            groupCollection.Delete<Group>(col._id);
+            groupCollection.Delete<Group>(group._id);
 
             //delete its members
             RepositoryBaseMongo groupMemberCollection = new RepositoryBaseMongo("GroupMember");
-            var groupMemebr = groupMemberCollection.GetAll<GroupMember>().Where(x => x.GroupId == Id).ToList();
-            foreach (var item in groupMemebr)
+            var groupMembers = groupMemberCollection.GetAll<GroupMember>().Where(x => x.GroupId == Id).ToList();
+            foreach (var item in groupMembers)
             {
                 groupMemberCollection.Delete(item);
             }
