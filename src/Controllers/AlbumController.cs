@@ -17,7 +17,7 @@ namespace MVCMongo.Controllers
 {
     public class AlbumController : Controller
     {
-        int userId = Convert.ToInt32(WebSecurity.GetUserId(WebSecurity.CurrentUserName));
+        int userId = WebSecurity.GetUserId(WebSecurity.CurrentUserName);
         public ActionResult Album()
         {
             var repo = new RepositoryBaseMongo("Album");
@@ -27,7 +27,6 @@ namespace MVCMongo.Controllers
 
         public ActionResult AlbumAdd()
         {
-            var repo = new RepositoryBaseMongo("Album");
             Album album = new Album();
             return View(album);
         }
@@ -48,9 +47,9 @@ namespace MVCMongo.Controllers
             repo.InsertOrUpdate(model);
 
             // For finding whether some image is uploaded or not
-            var count1 = picture == null ? 0 : picture.Count(x => x != null);
+            var photoCount = picture == null ? 0 : picture.Count(x => x != null);
 
-            if (count1 != 0)
+            if (photoCount != 0)
             {
                 foreach (var img in picture)
                 {
@@ -59,8 +58,8 @@ namespace MVCMongo.Controllers
 
                     // For finding Photo Id
                     int photoId = 0;
-                    var repo2 = new RepositoryBaseMongo("Photos");
-                    var photoList = repo2.GetAll<Photos>().ToList();
+                    var photoRepo = new RepositoryBaseMongo("Photos");
+                    var photoList = photoRepo.GetAll<Photos>().ToList();
                     if (photoList.Any())
                         photoId = photoList.Max(x => x.PhotoId);
                     photoId++;
@@ -76,9 +75,9 @@ namespace MVCMongo.Controllers
                         Directory.CreateDirectory(path);
 
                     path = Path.Combine(path, img);
-                    var path1 = Server.MapPath(Url.Content("~/Content/AlbumImageTemp/" + img));
-                    System.IO.File.Move(path1,path);
-                    repo2.InsertOrUpdate(photo);
+                    var tempPath = Server.MapPath(Url.Content("~/Content/AlbumImageTemp/" + img));
+                    System.IO.File.Move(tempPath,path);
+                    photoRepo.InsertOrUpdate(photo);
                 }
             }
 
@@ -96,7 +95,7 @@ namespace MVCMongo.Controllers
             post.PostedBy = userId;
             post.PostedDate = DateTime.UtcNow;
             post.PostId = postId;
-            post.NoOfPhotoUpload = count1;
+            post.NoOfPhotoUpload = photoCount;
             post.Source = "added a new Photo";
             post.AlbumId = albumId;
             postRepo.InsertOrUpdate(post);
@@ -107,10 +106,10 @@ namespace MVCMongo.Controllers
         public ActionResult AlbumEdit(int id)
         {
             var album = new MVCMongo.ViewModel.Albums.AlbumListViewModel();
-            var repo1 = new RepositoryBaseMongo("Album");
-            var repo3 = new RepositoryBaseMongo("Photos");
-            album.Album = repo1.GetAll<Album>().FirstOrDefault(x => x.AlbumId == id);
-            album.Photos = repo3.GetAll<Photos>().Where(x => x.AlbumId == id).ToList();
+            var albumRepo = new RepositoryBaseMongo("Album");
+            var photoRepo = new RepositoryBaseMongo("Photos");
+            album.Album = albumRepo.GetAll<Album>().FirstOrDefault(x => x.AlbumId == id);
+            album.Photos = photoRepo.GetAll<Photos>().Where(x => x.AlbumId == id).ToList();
             return View(album);
         }
 
@@ -118,10 +117,10 @@ namespace MVCMongo.Controllers
         public ActionResult AlbumEdit(Album album, List<string> picture)
         {
             var repo = new RepositoryBaseMongo("Album");
-            var repo1 = repo.GetAll<Album>().Where(x => x.AlbumId == album.AlbumId).ToList();
+            var albumList = repo.GetAll<Album>().Where(x => x.AlbumId == album.AlbumId).ToList();
             Album model = new Album();
-            if (repo1.Count > 0)
-                model = repo1[0];
+            if (albumList.Count > 0)
+                model = albumList[0];
             if (model.UserId != userId)
                 return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             album._id = model._id;
@@ -130,9 +129,9 @@ namespace MVCMongo.Controllers
             repo.InsertOrUpdate(album);
 
             // For finding whether some image is uploaded or not
-            var count1 = picture == null ? 0 : picture.Count(x => x != null);
+            var photoCount = picture == null ? 0 : picture.Count(x => x != null);
 
-            if (count1 != 0)
+            if (photoCount != 0)
             {
                 foreach (var img in picture)
                 {
@@ -141,8 +140,8 @@ namespace MVCMongo.Controllers
 
                     // For finding Photo Id
                     int photoId = 0;
-                    var repo2 = new RepositoryBaseMongo("Photos");
-                    var photoList = repo2.GetAll<Photos>().ToList();
+                    var photoRepo = new RepositoryBaseMongo("Photos");
+                    var photoList = photoRepo.GetAll<Photos>().ToList();
                     if (photoList.Any())
                         photoId = photoList.Max(x => x.PhotoId);
                     photoId++;
@@ -158,9 +157,9 @@ namespace MVCMongo.Controllers
                         Directory.CreateDirectory(path);
 
                     path = Path.Combine(path, img);
-                    var path1 = Server.MapPath(Url.Content("~/Content/AlbumImageTemp/" + img));
-                    System.IO.File.Move(path1, path);
-                    repo2.InsertOrUpdate(photo);
+                    var tempPath = Server.MapPath(Url.Content("~/Content/AlbumImageTemp/" + img));
+                    System.IO.File.Move(tempPath, path);
+                    photoRepo.InsertOrUpdate(photo);
                 }
                 #region USER POST
 
@@ -177,7 +176,7 @@ namespace MVCMongo.Controllers
                     post.PostedBy = userId;
                     post.PostedDate = DateTime.UtcNow;
                     post.PostId = postId;
-                    post.NoOfPhotoUpload = count1;
+                    post.NoOfPhotoUpload = photoCount;
                     post.Source = "added a new Photo";
                     post.AlbumId = album.AlbumId;
                     postRepo.InsertOrUpdate(post);
@@ -198,7 +197,6 @@ namespace MVCMongo.Controllers
             string fullName = string.Empty;
             string caption = string.Empty;
             string extension = string.Empty;
-            string b = System.AppDomain.CurrentDomain.BaseDirectory + "Content\\AlbumImageTemp\\";
 
             foreach (var file in attachments)
             {
@@ -222,17 +220,17 @@ namespace MVCMongo.Controllers
                 fullName = ID + extension;
             }
 
-            string path1 = "/Content/AlbumImageTemp/" + ID + extension;
-            var pName = RenderPartialViewToString("_partialImageTemp", path1);
+            string tempUrl = "/Content/AlbumImageTemp/" + ID + extension;
+            var fileHtml = RenderPartialViewToString("_partialImageTemp", tempUrl);
 
             return Json(new
             {
                 FileName = ID,
-                FileHtml = pName,
+                FileHtml = fileHtml,
                 Caption = fullName,
                 NumMaj = extension,
                 NumMin = caption,
-                Path = path1
+                Path = tempUrl
             });
         }
 
@@ -285,8 +283,8 @@ namespace MVCMongo.Controllers
             var photo = repo.GetAll<Photos>().ToList().FirstOrDefault(x => x.PhotoId == photoId);
             if (photo == null)
                 return HttpNotFound();
-            var repo1 = new RepositoryBaseMongo("Album");
-            if (!repo1.GetAll<Album>().Any(x => x.AlbumId == photo.AlbumId && x.UserId == userId))
+            var albumRepo = new RepositoryBaseMongo("Album");
+            if (!albumRepo.GetAll<Album>().Any(x => x.AlbumId == photo.AlbumId && x.UserId == userId))
                 return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             repo.Delete<Photos>(photo._id);
             return RedirectToAction(con, new { Id = photo.AlbumId });
@@ -294,10 +292,10 @@ namespace MVCMongo.Controllers
         public ActionResult AlbumDetails(int Id)
         {
             var repo = new RepositoryBaseMongo("Photos");
-            var repo1 = new RepositoryBaseMongo("Album");
-            var album = repo.GetAll<Photos>().Where(x => x.AlbumId == Id);
-            ViewBag.AlbumName = repo1.GetAll<Album>().Where(x => x.AlbumId == Id).Select(x => x.Name).FirstOrDefault();
-            return View(album);
+            var albumRepo = new RepositoryBaseMongo("Album");
+            var photos = repo.GetAll<Photos>().Where(x => x.AlbumId == Id);
+            ViewBag.AlbumName = albumRepo.GetAll<Album>().Where(x => x.AlbumId == Id).Select(x => x.Name).FirstOrDefault();
+            return View(photos);
         }
 
     }
