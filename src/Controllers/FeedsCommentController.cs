@@ -30,71 +30,69 @@ namespace MVCMongo.Controllers
         // get feeds
         public object GetPosts(int feedtype, int CategoryId)
         {            
-            var connFeedPost = new RepositoryBaseMongo("UserPost");
             var connFeedComment = new RepositoryBaseMongo("FeedComment");
 
-            var userId = WebSecurity.GetUserId(WebSecurity.CurrentUserName);
             var conn = new RepositoryBaseMongo("FeedPost");
             var userconnection = new RepositoryBaseMongo("Users");
-            var shareconnection = System.Configuration.ConfigurationManager.AppSettings["ShareLinkUrl"].ToString() + "/Feed/";
+            var shareUrl = ConfigurationManager.AppSettings["ShareLinkUrl"].ToString() + "/Feed/";
 
-            List<FeedPost> _Posts = new List<FeedPost>();
+            List<FeedPost> postList = new List<FeedPost>();
 
             if (feedtype == 1 || feedtype == 2)
             {
-                _Posts = conn.GetAll<FeedPost>().Where(x => x.PostType != "submit" && x.PostType != "submitUrl").OrderByDescending(x => x.FeedPostId).ToList();
+                postList = conn.GetAll<FeedPost>().Where(x => x.PostType != "submit" && x.PostType != "submitUrl").OrderByDescending(x => x.FeedPostId).ToList();
             }
             if (feedtype == 3)
             {
-                _Posts = conn.GetAll<FeedPost>().OrderByDescending(x => x.NumberofViews).ToList();
+                postList = conn.GetAll<FeedPost>().OrderByDescending(x => x.NumberofViews).ToList();
             }
             if (feedtype == 4) // for Hot News
             {
-                _Posts = conn.GetAll<FeedPost>().Where(x => x.IsUpcoming).ToList();
+                postList = conn.GetAll<FeedPost>().Where(x => x.IsUpcoming).ToList();
             }
             if(feedtype==5) // by category
             {
-                _Posts = conn.GetAll<FeedPost>().Where(x => x.CategoryId==CategoryId).ToList();
+                postList = conn.GetAll<FeedPost>().Where(x => x.CategoryId==CategoryId).ToList();
             }
             if (feedtype == 6)
             {
-                _Posts = conn.GetAll<FeedPost>().Where(x => x.PostType == "submit").ToList();
+                postList = conn.GetAll<FeedPost>().Where(x => x.PostType == "submit").ToList();
             }
             if (feedtype == 7)
             {
-                _Posts = conn.GetAll<FeedPost>().Where(x => x.PostType == "submitUrl").ToList();
+                postList = conn.GetAll<FeedPost>().Where(x => x.PostType == "submitUrl").ToList();
             }
 
 
-            var _posts = (feedtype == 3 ? _Posts.AsEnumerable() : _Posts.OrderByDescending(feed => feed.FeedPostId)).AsEnumerable().Select(feed =>
+            var posts = (feedtype == 3 ? postList.AsEnumerable() : postList.OrderByDescending(feed => feed.FeedPostId)).Select(feed =>
                 {
                     
-                    var FeedImage = System.Configuration.ConfigurationManager.AppSettings["ImageLinkUrl"] + feed.ImageURL1;
+                    var FeedImage = ConfigurationManager.AppSettings["ImageLinkUrl"] + feed.ImageURL1;
                     var Title = feed.Title;
-                    var FeedSource = MVCMongo.Services.UtilityService.GetSourceNameById(feed.SourceId);
+                    var FeedSource = UtilityService.GetSourceNameById(feed.SourceId);
                     var ShortDesc = feed.ShortDescription;
                     var FeedPostId = feed.FeedPostId;
                     var LikeCount = UtilityService.GetFeedLikeCount(feed.FeedPostId);
-                    var Like = MVCMongo.Services.UtilityService.GetLikeOrUnlike(feed.FeedPostId);
+                    var Like = UtilityService.GetLikeOrUnlike(feed.FeedPostId);
                     var PublishDate = feed.PublishDate;
                     // geting url contact
-                    var webLink = "/Feed/" + feed.FeedPostId + "/" + MVCMongo.Services.UtilityService.RemoveSpecialCharacters(feed.Title);
-                    var shareFBlink = "javascript:popup_share('" + fbBaseUrl + shareconnection + feed.FeedPostId + "/" + ShareLinkTitle(feed.Title) + "&t=Share',800,320)";
-                    var shareT1 = "javascript:popup_share('" + twitterUrl + shareconnection + feed.FeedPostId + "/" + ShareLinkTitle(feed.Title) + "',800,320)";
+                    var webLink = "/Feed/" + feed.FeedPostId + "/" + UtilityService.RemoveSpecialCharacters(feed.Title);
+                    var shareFBlink = "javascript:popup_share('" + fbBaseUrl + shareUrl + feed.FeedPostId + "/" + ShareLinkTitle(feed.Title) + "&t=Share',800,320)";
+                    var shareT1 = "javascript:popup_share('" + twitterUrl + shareUrl + feed.FeedPostId + "/" + ShareLinkTitle(feed.Title) + "',800,320)";
 
                     
                     var feedcomments = connFeedComment.GetAll<FeedComment>();
-                    var userimagecomment = userconnection.GetAll<Users>().ToList();
+                    var users = userconnection.GetAll<Users>().ToList();
 
-                    var comments = feedcomments.Join(userimagecomment,
+                    var comments = feedcomments.Join(users,
                                        comment => comment.UserId,
-                                       userimagecomment => userimagecomment.UserId,
-                                       (comment, userimagecomment) => new { comment, userimagecomment })
+                                       user => user.UserId,
+                                       (comment, user) => new { comment, user })
                             .Where(comment => comment.comment.FeedId == feed.FeedPostId)
                             .OrderByDescending(x => x.comment.CommentedOn)
                             .Select(x => new {
                                 CommentedBy = x.comment.Name,
-                                CommentedByAvatar = "/Content/UserProfile/User/" + x.userimagecomment.ImageUrl,
+                                CommentedByAvatar = "/Content/UserProfile/User/" + x.user.ImageUrl,
                                 CommentedOn = x.comment.CommentedOn,
                                 CommentId = x.comment.CommentId,
                                 Description = x.comment.Description,
@@ -111,7 +109,7 @@ namespace MVCMongo.Controllers
             );  
          
 
-            return _posts.Take(30);
+            return posts.Take(30);
         }
 
         private static string ShareLinkTitle(string title)
@@ -123,11 +121,11 @@ namespace MVCMongo.Controllers
 
         public HttpResponseMessage PostPostComment(FeedComment feedComment)
         {
-            var user = new RepositoryBaseMongo("Users");
-            var userCurrent = user.GetAll<Users>().Where(u => u.UserId == WebSecurity.CurrentUserId).ToList();
-            Users _user = new Users();
+            var users = new RepositoryBaseMongo("Users");
+            var userCurrent = users.GetAll<Users>().Where(u => u.UserId == WebSecurity.CurrentUserId).ToList();
+            Users currentUser = new Users();
             if (userCurrent.Count > 0)
-                _user = userCurrent[0];
+                currentUser = userCurrent[0];
 
 
             feedComment.CommentedOn = DateTime.UtcNow;
@@ -142,16 +140,16 @@ namespace MVCMongo.Controllers
             feedComment.UserId = WebSecurity.CurrentUserId;
             conn.InsertOrUpdate<FeedComment>(feedComment);
 
-         var FeedComment= new{
+         var comment= new{
                 CommentedBy = feedComment.Name,
-                CommentedByAvatar = "/Content/UserProfile/User/" + _user.ImageUrl,
+                CommentedByAvatar = "/Content/UserProfile/User/" + currentUser.ImageUrl,
                 CommentedOn = feedComment.CommentedOn,
                 CommentId = feedComment.CommentId,
                 Description = feedComment.Description,
                 FeedId = feedComment.FeedId,
             };
 
-            var response = Request.CreateResponse(HttpStatusCode.Created, FeedComment);
+            var response = Request.CreateResponse(HttpStatusCode.Created, comment);
             response.Headers.Location = new Uri(Url.Link("DefaultApi", new { id = feedComment.CommentId }));
             return response;
         }
