@@ -27,9 +27,8 @@ namespace MVCMongo.Controllers
         {
             var repo = new RepositoryBaseMongo("Company");
             Company com = new Company();
-            com.ProductServiceCategoryList = new List<SelectListItem>();
-            var productServiceCatetgory = repo.GetAll<Company>();
-            com.ProductServiceCategoryList = new SelectList(productServiceCatetgory, "CompanyId", "CompanyName").ToList();
+            var productServiceCategories = repo.GetAll<Company>();
+            com.ProductServiceCategoryList = new SelectList(productServiceCategories, "CompanyId", "CompanyName").ToList();
             com.ProductServiceCategoryList.Insert(0, new SelectListItem { Text = "None", Value = "0" });
             return View(com);
         }

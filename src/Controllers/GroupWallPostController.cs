@@ -31,8 +31,6 @@ namespace MVCMongo.Controllers
             postViewModel.Post.PostedBy = WebMatrix.WebData.WebSecurity.GetUserId(WebMatrix.WebData.WebSecurity.CurrentUserName);
             postViewModel.Post.PostedDate = DateTime.UtcNow;
             postViewModel.Post.PostId = maxPostId;
-            postViewModel.Post.GroupId = postViewModel.Post.GroupId;
-            postViewModel.Post.Message = postViewModel.Post.Message;
             if (postViewModel.Source == "s")
                 postViewModel.Post.Source = postViewModel.Source;
             else
@@ -60,8 +58,8 @@ namespace MVCMongo.Controllers
             {
                 message = postViewModel.Post.Message,
                 userId = postViewModel.Post.PostedBy,
-                userName = UtilityService.GetCurrentUserFullName(Convert.ToInt32(postViewModel.Post.PostedBy)),
-                userImageUrl = "/Content/UserProfile/User/" + UtilityService.GetCurrentUserImage(Convert.ToInt32(postViewModel.Post.PostedBy)),
+                userName = UtilityService.GetCurrentUserFullName(postViewModel.Post.PostedBy),
+                userImageUrl = "/Content/UserProfile/User/" + UtilityService.GetCurrentUserImage(postViewModel.Post.PostedBy),
                 postDate = postViewModel.Post.PostedDate,
                 postId = postViewModel.Post.PostId,
                 isFollowing = 0,

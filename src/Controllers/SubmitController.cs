@@ -127,7 +127,7 @@ namespace MVCMongo.Controllers
             feedPost.IsActive = true;
             if (model.ImageURl != null)
             {
-                string directory = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\"; ;
+                string directory = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\";
                 if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
                 string imagePath = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\" + UtilityService.RemoveSpecialCharacters(feedPost.Title) + ".jpg";
                 bool isImageDownLoaded = UtilityService.DownloadImageFromUrl(model.ImageURl, imagePath);
@@ -261,7 +261,7 @@ namespace MVCMongo.Controllers
             feedPost.IsActive = true;
             if (model.ImageURl != null)
             {
-                string directory = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\"; ;
+                string directory = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\";
                 if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
                 string imagePath = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\" + UtilityService.RemoveSpecialCharacters(feedPost.Title) + ".jpg";
                 bool isImageDownLoaded = UtilityService.DownloadImageFromUrl(model.ImageURl, imagePath);
