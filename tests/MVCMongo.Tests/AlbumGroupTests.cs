@@ -28,16 +28,9 @@ public class AlbumGroupTests
     /// <summary>Two users who are friends: A asked, B accepted.</summary>
     static (Browser A, string AName, Browser B, string BId, string BName) Friends()
     {
-        string aName = "Ann A" + Tag(), bName = "Bob B" + Tag();
-        var a = new Browser();
-        a.Register("Ann", aName[4..]);
-        var b = new Browser();
-        b.Register("Bob", bName[4..]);
-        var bId = a.FindUserId(bName[4..]).ToString();
-        a.Get("/Profile/FriendRequest/" + bId);
-        var request = Regex.Match(b.Get("/Album/Album"), "friendRId=(\\d+)&amp;type=c").Groups[1].Value;
-        b.Get($"/Profile/NotificationOff?friendRId={request}&type=c");
-        return (a, aName, b, bId, bName);
+        var (a, b, tag) = Browser.Pair();
+        var bId = Browser.Befriend(a, b, tag, "c");
+        return (a, "Ada A" + tag, b, bId.ToString(), "Bob B" + tag);
     }
 
     static string CreateGroup(Browser a, string name, params (string, string)[] members)

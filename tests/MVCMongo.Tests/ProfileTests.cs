@@ -29,30 +29,6 @@ public class ProfileTests
         return b.Client.PostAsync(path, content).Result;
     }
 
-    /// <summary>Two new users, Ada A{tag} and Bob B{tag}.</summary>
-    static (Browser A, Browser B, string Tag) Pair()
-    {
-        var tag = Tag();
-        var a = new Browser();
-        a.Register("Ada", "A" + tag);
-        var b = new Browser();
-        b.Register("Bob", "B" + tag);
-        return (a, b, tag);
-    }
-
-    /// <summary>a asks b to be friends; b answers the request with type; returns b's id.</summary>
-    static int Befriend(Browser a, Browser b, string tag, string type)
-    {
-        var bId = a.FindUserId("B" + tag);
-        a.Get("/Profile/FriendRequest/" + bId);
-        var page = b.Get("/Profile/Index");
-        Assert.Contains("Ada A" + tag, Browser.Text(page[page.IndexOf("Friend requests (1)")..page.IndexOf("<h3>Friends</h3>")]));
-        var requestId = Regex.Match(page, @"NotificationOff\?friendRId=(\d+)&amp;type=" + type).Groups[1].Value;
-        b.Get($"/Profile/NotificationOff?friendRId={requestId}&type={type}");
-        Assert.Contains("Friend requests (0)", b.Get("/Profile/Index"));
-        return bId;
-    }
-
     [Fact]
     public void AStatusAndAWallPostShowOnTheWall()
     {
@@ -69,24 +45,12 @@ public class ProfileTests
     [Fact]
     public void AWallPostSharingALocalPageCarriesItsTitleAndBody()
     {
-        var port = new Random().Next(20000, 40000);
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://{Browser.PageHost}:{port}/");
-        listener.Start();
-        Task.Run(() =>
-        {
-            while (true)
-            {
-                var context = listener.GetContext();
-                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html><head><title>Shared page title</title></head><body><p>Shared page body.</p></body></html>"));
-                context.Response.Close();
-            }
-        });
+        var site = Browser.Serve(_ => Encoding.UTF8.GetBytes("<html><head><title>Shared page title</title></head><body><p>Shared page body.</p></body></html>"));
         var b = new Browser();
         b.Register();
-        var data = JsonNode.Parse(b.PostPage("/Profile/StreamData", ("url", $"http://{Browser.PageHost}:{port}/wiki/Ender's_Game")));
+        var data = JsonNode.Parse(b.PostPage("/Profile/StreamData", ("url", site + "wiki/Ender's_Game")));
         Assert.Equal("Shared page title", (string)data["Title"]);
-        Assert.Contains($"<a href='http://{Browser.PageHost}:{port}/wiki/Ender&#39;s_Game' target='blank'>", (string)data["Body"]);
+        Assert.Contains($"<a href='{site}wiki/Ender&#39;s_Game' target='blank'>", (string)data["Body"]);
         Assert.Contains("Shared page body.", (string)data["StreamData"]);
 
         var tag = Tag();
@@ -111,12 +75,12 @@ public class ProfileTests
     [Fact]
     public void AnAcceptedFriendRequestMakesBothFriends()
     {
-        var (a, b, tag) = Pair();
+        var (a, b, tag) = Browser.Pair();
         WallPost(a, "from a " + tag);
         WallPost(b, "from b " + tag);
         b.Post("/Profile/UserProfileAboutUs", ("UserDetails.AboutYout", "about b " + tag));
 
-        var bId = Befriend(a, b, tag, "c");
+        var bId = Browser.Befriend(a, b, tag, "c");
         var wall = Browser.Text(a.Get("/Profile/Index"));
         Assert.Contains("Bob B" + tag, wall[wall.IndexOf("Friends in the chat room")..]);
         Assert.Contains("Bob B" + tag, Main(a.Get("/Profile/FriendListAll")));
@@ -144,8 +108,8 @@ public class ProfileTests
     [Fact]
     public void ADeclinedFriendRequestMakesNoFriends()
     {
-        var (a, b, tag) = Pair();
-        Befriend(a, b, tag, "n");
+        var (a, b, tag) = Browser.Pair();
+        Browser.Befriend(a, b, tag, "n");
         Assert.DoesNotContain("Bob B" + tag, a.Get("/Profile/FriendListAll"));
         Assert.DoesNotContain("Ada A" + tag, b.Get("/Profile/FriendListAll"));
     }
@@ -153,7 +117,7 @@ public class ProfileTests
     [Fact]
     public void OnlyItsReceiverAnswersAFriendRequest()
     {
-        var (a, b, tag) = Pair();
+        var (a, b, tag) = Browser.Pair();
         a.Get("/Profile/FriendRequest/" + a.FindUserId("B" + tag));
         var requestId = Regex.Match(b.Get("/Profile/Index"), @"NotificationOff\?friendRId=(\d+)").Groups[1].Value;
         var c = new Browser();
@@ -166,7 +130,7 @@ public class ProfileTests
     [Fact]
     public void SearchFindsAUserByPartOfANameAndLeavesOutOneself()
     {
-        var (a, b, tag) = Pair();
+        var (a, b, tag) = Browser.Pair();
         var page = a.Get("/Profile/Search?search=" + tag[1..]);
         Assert.Single(Regex.Matches(page, @"FriendRequest/\d+"));
         Assert.Contains("Bob B" + tag, page);
@@ -220,7 +184,7 @@ public class ProfileTests
     [Fact]
     public void EachUploadedPictureKeepsANameOfItsOwnAndOnlyImagesAreKept()
     {
-        var (a, b, tag) = Pair();
+        var (a, b, tag) = Browser.Pair();
         foreach (var (user, picture) in new[] { (a, new byte[] { 1 }), (b, new byte[] { 2 }) })
             PostMultipart(user, "/Profile/UserProfileEdit", picture, "pic.png", ("Users.FirstName", "F"), ("Users.LastName", "L" + tag),
                 ("dob_month", "1"), ("dob_day", "2"), ("dob_year", "1980"));
@@ -233,7 +197,7 @@ public class ProfileTests
     [Fact]
     public void CheckBhUserNameTellsATakenNameFromAFreeOne()
     {
-        var (a, b, tag) = Pair();
+        var (a, b, tag) = Browser.Pair();
         PostMultipart(a, "/Profile/UserProfileEdit", [], "pic.png", ("Users.FirstName", "A"), ("Users.LastName", "B"), ("Users.BhUsername", "bh" + tag),
             ("dob_month", "1"), ("dob_day", "2"), ("dob_year", "1980"));
         Assert.Equal("\"true\"", b.Get("/Profile/CheckBhUserName?BhUsername=bh" + tag));
@@ -259,7 +223,7 @@ public class ProfileTests
     [Fact]
     public void MyUrlAndMyStoriesListTheUsersOwnSubmissions()
     {
-        var (a, b, tag) = Pair();
+        var (a, b, tag) = Browser.Pair();
         a.Post("/Submit/SubmitUrlPost", ("Title", "story " + tag), ("CategoryId", "1"));
         a.Post("/Submit/GetSubmitUrlPost", ("Title", "site " + tag), ("CategoryId", "2"));
         b.Post("/Submit/SubmitUrlPost", ("Title", "other " + tag), ("CategoryId", "1"));

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -14,26 +13,9 @@ public class SubmitTests
     /// returns its root URL.</summary>
     static string Serve(string title)
     {
-        var free = new TcpListener(IPAddress.Parse(Browser.PageHost), 0);
-        free.Start();
-        var site = $"http://{Browser.PageHost}:{((IPEndPoint)free.LocalEndpoint).Port}/";
-        free.Stop();
-        var http = new HttpListener();
-        http.Prefixes.Add(site);
-        http.Start();
         var html = Encoding.UTF8.GetBytes($"<html><head><title>{title}</title><meta name=\"description\" content=\"About {title}\">" +
             "</head><body><img src=\"/images/photo.jpg\" alt=\"\"></body></html>");
-        Task.Run(() =>
-        {
-            while (true)
-            {
-                var c = http.GetContext();
-                var body = c.Request.Url.AbsolutePath.EndsWith(".jpg") ? Jpeg : html;
-                c.Response.OutputStream.Write(body);
-                c.Response.Close();
-            }
-        });
-        return site;
+        return Browser.Serve(path => path.EndsWith(".jpg") ? Jpeg : html);
     }
 
     /// <summary>Posts a page's form as a browser would: its hidden fields, the given fields, and the tags.</summary>
